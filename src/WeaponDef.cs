@@ -9,7 +9,6 @@ using HarmonyLib;
 using Jotunn.Configs;
 using Jotunn.Entities;
 using Jotunn.Managers;
-using Jotunn.Utils;
 using UnityEngine;
 using UnityEngine.Rendering;
 using BepInEx.Configuration;

@@ -5,9 +5,7 @@ using BepInEx.Configuration;
 using HarmonyLib;
 using Jotunn.Configs;
 using Jotunn.Entities;
-using Jotunn.Extensions;
 using Jotunn.Managers;
-using Jotunn.Utils;
 using UnityEngine;
 
 namespace DualWeapons
