@@ -12,7 +12,6 @@ using HarmonyLib;
 using Jotunn.Configs;
 using Jotunn.Entities;
 using Jotunn.Managers;
-using Jotunn.Utils;
 using UnityEngine;
 
 namespace DualWeapons
@@ -46,6 +45,7 @@ namespace DualWeapons
             CrouchGrip.Init(Config);
             CrouchGrip.Patch(harmony);
 
+            Config.Save();
             WatchConfig();
             Logger.LogInfo(Name + " " + Version + " loaded");
         }

@@ -97,10 +97,10 @@ class DualWeapons : MonoBehaviour
                 Debug.Log("gun item active is " + gun.itemActivated +
                     " and current equip is " + wm.currentEquip.shortName);
                 // if all following conditions, display, or else not.
-                if ( !(gun != null && gun.armed && gun.gun.currentAmmo != 0 && wm.isMasterArmed) || !(cycleTries < 3))
+                if ( !(gun != null && gun.armed && gun.gun.currentAmmo != 0 && wm.isMasterArmed) || (wm.currentEquip == gun && !(cycleTries < 3)))
                 {
-                    // Gun unarmed, empty, master arm off or too many skips: keep every second
-                    // display hidden.
+                    // Gun unarmed, empty, master arm off, or landed on the gun after three skips
+                    // in a row: keep every second display hidden.
                     gds.gameObject.SetActive(false);
                     nameText.gameObject.SetActive(false);
                     ammoText.gameObject.SetActive(false);
