@@ -33,12 +33,29 @@ namespace Tests
         internal static Recipe Recipe(string prefab) => World.Db.m_recipes.First(r => r.m_item != null && r.m_item.name == prefab);
 
         /// <summary>Registers a weapon of the test's own, bound to a config file of its own.</summary>
-        internal static ItemDrop.ItemData.SharedData Register(WeaponDef def, out ConfigFile cfg)
+        internal static ItemDrop.ItemData.SharedData Register(WeaponDef def, out ConfigFile cfg) =>
+            Register(def, out cfg, out _).GetComponent<ItemDrop>().m_itemData.m_shared;
+
+        internal static GameObject Register(WeaponDef def, out ConfigFile cfg, out DualWeapon weapon)
         {
             Start();
             cfg = new ConfigFile(Path.Combine(Root, "config", def.Key + ".cfg"), false);
-            new DualWeapon(cfg, def).Register();
-            return PrefabManager.Cache.GetPrefab<GameObject>(def.PrefabName).GetComponent<ItemDrop>().m_itemData.m_shared;
+            weapon = new DualWeapon(cfg, def);
+            weapon.Register();
+            return PrefabManager.Cache.GetPrefab<GameObject>(def.PrefabName);
+        }
+
+        /// <summary>Runs frames until the condition holds or the seconds run out.</summary>
+        internal static bool RunUntil(Func<bool> done, float seconds)
+        {
+            var clock = System.Diagnostics.Stopwatch.StartNew();
+            while (!done())
+            {
+                if (clock.Elapsed.TotalSeconds > seconds) return false;
+                Engine.Frame(1f / 30f);
+                System.Threading.Thread.Sleep(5);
+            }
+            return true;
         }
 
         /// <summary>Everything written to the console while the action runs.</summary>

@@ -29,7 +29,15 @@ namespace ValheimHost
             {
                 Console.WriteLine();
                 Console.WriteLine("Running the game for " + seconds + " s at 30 frames a second; edit the config file now.");
-                Engine.Run(seconds);
+                // Frames at the game's pace, so the plug-in's file watcher sees edits made meanwhile.
+                for (int frame = 0; frame < seconds * 30f; frame++)
+                {
+                    Engine.Frame(1f / 30f);
+                    System.Threading.Thread.Sleep(33);
+                }
+                Console.WriteLine();
+                Console.WriteLine("Models at the end of the run:");
+                foreach (GameObject item in World.Registered()) PrintModel(item);
             }
         }
 
@@ -63,6 +71,25 @@ namespace ValheimHost
             Console.WriteLine("  recipe: " + (r.m_craftingStation != null ? r.m_craftingStation.name : "no station") + " level " + r.m_minStationLevel + ": " +
                 string.Join(", ", r.m_resources.Select(q => q.m_resItem.name + " " + q.m_amount + " (+" + q.m_amountPerLevel + "/level)" + (q.m_upgraderResource ? " idol" : ""))));
             Console.WriteLine("  station level for quality 1-4: " + string.Join(" ", Enumerable.Range(1, 4).Select(q => r.GetRequiredStationLevel(q))));
+            PrintModel(item);
+        }
+
+        static void PrintModel(GameObject item)
+        {
+            var s = item.GetComponent<ItemDrop>().m_itemData.m_shared;
+            Console.WriteLine("  " + item.name + " icon: " + (s.m_icons.Length > 0 ? s.m_icons[0].name : "none"));
+            foreach (MeshFilter mf in item.transform.Find("attach").GetComponentsInChildren<MeshFilter>(true))
+                Console.WriteLine("  dropped/holstered mesh " + mf.sharedMesh.name + ": " + mf.sharedMesh.vertexCount + " vertices, bounds " + mf.sharedMesh.bounds);
+            SkinnedMeshRenderer smr = item.GetComponentInChildren<SkinnedMeshRenderer>(true);
+            Mesh hand = smr.sharedMesh;
+            var weights = hand.boneWeights;
+            int onHand = weights.Count(w => smr.bones[w.boneIndex0].name.EndsWith("Hand") && w.weight0 > 0f || w.weight1 > 0f && smr.bones[w.boneIndex1].name.EndsWith("Hand"));
+            int onArm = weights.Count(w => smr.bones[w.boneIndex0].name.EndsWith("ForeArm") && w.weight0 > 0f || w.weight1 > 0f && smr.bones[w.boneIndex1].name.EndsWith("ForeArm"));
+            Console.WriteLine("  in-hand mesh " + hand.name + ": " + hand.vertexCount + " vertices, " + onHand + " weighted on a hand bone, " + onArm + " on a forearm bone");
+            Material m = smr.sharedMaterial;
+            Texture glow = m.HasProperty("_EmissionMap") ? m.GetTexture("_EmissionMap") : null;
+            Console.WriteLine("  material " + m.name + ": texture " + (m.mainTexture != null ? m.mainTexture.name : "none") +
+                ", glow " + (glow != null ? glow.name + " " + m.GetColor("_EmissionColor") : "none"));
         }
     }
 }

@@ -80,6 +80,9 @@ namespace ValheimHost
             GameObject go = Item(name, type);
             var s = go.GetComponent<ItemDrop>().m_itemData.m_shared;
             s.m_skillType = skill;
+            var icon = new Texture2D(4, 4) { name = name + "_icon" };
+            s.m_icons = new[] { Sprite.Create(icon, new Rect(0, 0, 4, 4), new Vector2(0.5f, 0.5f)) };
+            s.m_icons[0].name = name + "_icon";
             s.m_damages = new HitData.DamageTypes { m_slash = slash, m_blunt = blunt, m_pierce = pierce, m_chop = chop };
             s.m_damagesPerLevel = new HitData.DamageTypes { m_slash = slash / 10f, m_blunt = blunt / 10f, m_pierce = pierce / 10f, m_chop = chop / 10f };
             s.m_attack = new Attack { m_attackType = Attack.AttackType.Horizontal, m_attackAnimation = animation, m_attackChainLevels = chain, m_skillHitType = skill };
