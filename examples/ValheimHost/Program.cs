@@ -14,8 +14,12 @@ namespace ValheimHost
             CultureInfo.DefaultThreadCurrentCulture = CultureInfo.InvariantCulture;
             CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
             float seconds = 0f;
+            string hold = "SwampDualMaces";
             for (int i = 0; i + 1 < args.Length; i++)
+            {
                 if (args[i] == "--seconds") seconds = float.Parse(args[i + 1], CultureInfo.InvariantCulture);
+                if (args[i] == "--hold") hold = args[i + 1];
+            }
 
             World.LoadPlugins("BepInEx");
             World.StartGame();
@@ -24,6 +28,9 @@ namespace ValheimHost
             Console.WriteLine();
             Console.WriteLine("Config file: " + System.IO.Path.Combine(BepInEx.Paths.ConfigPath, DualWeapons.Plugin.Guid + ".cfg"));
             foreach (GameObject item in World.Registered()) PrintWeapon(item);
+
+            if (ObjectDB.instance.GetItemPrefab(hold) == null) { Console.WriteLine("no item " + hold); return; }
+            Play(hold);
 
             if (seconds > 0f)
             {
@@ -40,6 +47,61 @@ namespace ValheimHost
                 foreach (GameObject item in World.Registered()) PrintModel(item);
             }
         }
+
+        static void Frames(int n) { for (int i = 0; i < n; i++) Engine.Frame(1f / 30f); }
+
+        // The player spawns, holds the item, attacks, crouches and stands up again.
+        static void Play(string hold)
+        {
+            Player player = PlayerRig.Spawn();
+            Player.m_localPlayer = player;
+            Console.WriteLine();
+            Console.WriteLine("Player spawned with " + string.Join(", ", player.transform.GetComponents<Component>().Select(c => c.GetType().Name)));
+            ItemDrop.ItemData item = PlayerRig.Hold(player, hold);
+            Console.WriteLine("holding " + hold + " (" + item.m_shared.m_name + ", " + item.m_shared.m_itemType + ")");
+            Frames(10);
+            var before = player.GetComponent<BeforeGrips>();
+            var after = player.GetComponent<AfterGrips>();
+            Console.WriteLine("thumb tip to its target: right " + before.RightThumb.ToString("0.0000") + " m -> " + after.RightThumb.ToString("0.0000") +
+                " m, left " + before.LeftThumb.ToString("0.0000") + " m -> " + after.LeftThumb.ToString("0.0000") + " m");
+
+            foreach (bool secondary in new[] { false, false, false, true })
+            {
+                player.m_lastHit = null;
+                player.StartAttack(secondary);
+                Attack attack = player.GetCurrentAttack();
+                string clip = attack.PlayingClip != null ? attack.PlayingClip.name : "none";
+                Frames(60);
+                HitData.DamageTypes d = player.m_lastHit != null ? player.m_lastHit.m_damage : default(HitData.DamageTypes);
+                Console.WriteLine((secondary ? "heavy attack" : "attack") + " '" + attack.m_attackAnimation + "' plays clip '" + clip + "', dealt " +
+                    (player.m_lastHit != null ? Damage(d, default(HitData.DamageTypes)).Replace(" (+0/level)", "") : "nothing"));
+            }
+
+            Frames(5);
+            float standing = after.LeftFingers;
+            player.SetCrouch(true);
+            Frames(20);
+            Console.WriteLine("left fingers from the standing grip: standing " + standing.ToString("0.0") + " deg, crouching " + after.LeftFingers.ToString("0.0") + " deg (the crouch animation opens them " + Quaternion.Angle(PoseDriver.Open, PoseDriver.Closed).ToString("0") + " deg)");
+            player.SetCrouch(false);
+            Frames(10);
+            Console.WriteLine("left fingers after standing up: " + after.LeftFingers.ToString("0.0") + " deg");
+
+            Attack heavy = item.m_shared.m_secondaryAttack;
+            if (heavy != null)
+                Console.WriteLine("secondary attack: " + heavy.m_attackType + ", range " + heavy.m_attackRange + ", ray width " + heavy.m_attackRayWidth +
+                    ", trigger effects " + Names(heavy.m_triggerEffect) + ", terrain effects " + Names(heavy.m_hitTerrainEffect) +
+                    ", spawn " + (heavy.m_spawnOnTrigger != null ? heavy.m_spawnOnTrigger.name : "none"));
+            foreach (string side in new[] { "RightHand", "LeftHand" })
+            {
+                Transform hand = PlayerRig.Find(player, side);
+                var drips = hand.GetComponentsInChildren<ParticleSystem>().Where(p => p.name == "DualWeapons_PoisonDrip").ToArray();
+                var lights = hand.GetComponentsInChildren<Light>();
+                Console.WriteLine(side + ": " + drips.Length + " drip emitters" + (drips.Length > 0 ? " at " + string.Join(" ", drips.Select(p => { Vector3 v = p.transform.localPosition; return "(" + v.x.ToString("0.0000") + ", " + v.y.ToString("0.0000") + ", " + v.z.ToString("0.0000") + ")"; })) : "") +
+                    ", " + lights.Length + " lights");
+            }
+        }
+
+        static string Names(EffectList l) => l == null || l.m_effectPrefabs.Length == 0 ? "none" : string.Join(" ", l.m_effectPrefabs.Select(e => e.m_prefab.name));
 
         static string Damage(HitData.DamageTypes d, HitData.DamageTypes l)
         {

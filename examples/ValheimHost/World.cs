@@ -14,6 +14,8 @@ namespace ValheimHost
     public static class World
     {
         public static GameObject Loader;
+        /// <summary>The game's prefabs are assets, not objects of the scene: they sit under an inactive root and never run.</summary>
+        static GameObject Prefabs;
         public static ObjectDB Db;
         static readonly Dictionary<string, GameObject> Items = new Dictionary<string, GameObject>();
         static readonly Dictionary<string, CraftingStation> Stations = new Dictionary<string, CraftingStation>();
@@ -35,8 +37,10 @@ namespace ValheimHost
         /// <summary>The game's part: its items, stations and recipes, then the item database starts.</summary>
         public static void StartGame()
         {
+            Prefabs = new GameObject("_Prefabs");
+            Prefabs.SetActive(false);
             foreach (string s in new[] { "forge", "piece_workbench", "blackforge" })
-                Stations[s] = new GameObject(s).AddComponent<CraftingStation>();
+                Stations[s] = Prefab(s).AddComponent<CraftingStation>();
             foreach (CraftingStation s in Stations.Values) s.m_name = "$piece_" + s.name;
 
             foreach (string m in ("AskHide BjornHide BlackMetal BoneFragments Bronze CharredBone DeerHide ElderBark FineWood FlametalNew Flint " +
@@ -65,7 +69,7 @@ namespace ValheimHost
 
         static GameObject Item(string name, ItemDrop.ItemData.ItemType type)
         {
-            var go = new GameObject(name);
+            GameObject go = Prefab(name);
             ItemDrop drop = go.AddComponent<ItemDrop>();
             drop.m_itemData.m_shared.m_name = "$item_" + name.ToLowerInvariant();
             drop.m_itemData.m_shared.m_itemType = type;
@@ -105,9 +109,16 @@ namespace ValheimHost
             Recipes.Add(r);
         }
 
-        static GameObject Effect(string name, bool light = false)
+        static GameObject Prefab(string name)
         {
             var go = new GameObject(name);
+            go.transform.SetParent(Prefabs.transform, false);
+            return go;
+        }
+
+        static GameObject Effect(string name, bool light = false)
+        {
+            GameObject go = Prefab(name);
             go.AddComponent<ParticleSystem>();
             if (light) go.AddComponent<Light>().range = 4f;
             return go;
@@ -150,7 +161,7 @@ namespace ValheimHost
             eldner.m_attack.m_spawnOnHitChance = 0.3f;
 
             var sledge = Weapon("SledgeIron", T2, Skills.SkillType.Clubs, "swing_sledge", 0, "sledge_secondary", blunt: 90f);
-            GameObject hit = Effect("vfx_sledge_hit"), sfx = new GameObject("sfx_sledge_hit");
+            GameObject hit = Effect("vfx_sledge_hit"), sfx = Prefab("sfx_sledge_hit");
             sledge.m_attack.m_attackType = Attack.AttackType.Area;
             sledge.m_attack.m_attackAngle = 360f;
             sledge.m_attack.m_attackRayWidth = 4f;

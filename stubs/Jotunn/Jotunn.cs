@@ -104,9 +104,17 @@ namespace Jotunn.Managers
 
         internal static void RaiseVanillaPrefabsAvailable() => OnVanillaPrefabsAvailable?.Invoke();
 
+        GameObject _container;
+
+        /// <summary>A copy kept under an inactive container, so it is a prefab and never runs.</summary>
         public GameObject CreateClonedPrefab(string name, GameObject prefab)
         {
-            GameObject copy = UnityEngine.Object.Instantiate(prefab);
+            if (_container == null)
+            {
+                _container = new GameObject("_JotunnPrefabs");
+                _container.SetActive(false);
+            }
+            GameObject copy = UnityEngine.Object.Instantiate(prefab, _container.transform);
             copy.name = name;
             return copy;
         }
@@ -114,12 +122,8 @@ namespace Jotunn.Managers
         public static class Cache
         {
             /// <summary>The game's live object of that type and name.</summary>
-            public static T GetPrefab<T>(string name) where T : UnityEngine.Object
-            {
-                if (typeof(T) == typeof(GameObject))
-                    return UnityEngine.Object.FindObjectsByType<GameObject>(FindObjectsSortMode.None).FirstOrDefault(g => g.name == name) as T;
-                return UnityEngine.Object.FindObjectsByType<T>(FindObjectsSortMode.None).FirstOrDefault(o => o.name == name);
-            }
+            public static T GetPrefab<T>(string name) where T : UnityEngine.Object =>
+                Resources.FindObjectsOfTypeAll<T>().FirstOrDefault(o => o.name == name);
         }
     }
 

@@ -57,6 +57,21 @@ namespace UnityEngine
         public static T CreateInstance<T>() where T : ScriptableObject => (T)Activator.CreateInstance(typeof(T), true);
     }
 
+    public static class Resources
+    {
+        /// <summary>Every live object of the type, inactive ones (such as prefabs) included.</summary>
+        public static T[] FindObjectsOfTypeAll<T>() where T : Object
+        {
+            var list = new List<T>();
+            foreach (GameObject go in GameObject.Live.ToArray())
+            {
+                if (go is T g) list.Add(g);
+                foreach (Component c in go.Components) if (c is T t) list.Add(t);
+            }
+            return list.ToArray();
+        }
+    }
+
     public enum FindObjectsSortMode { None, InstanceID }
 
     public sealed class GameObject : Object
@@ -354,8 +369,9 @@ namespace UnityEngine
         public UnityException(string message) : base(message) { }
     }
 
-    // Instantiate: the hierarchy is copied; serializable plain fields are copied deeply, references
-    // to objects inside the copied hierarchy point at their copies, other engine objects are shared.
+    // Instantiate: the hierarchy is copied; the serialized fields (public ones, and every field of
+    // the engine's own components) are copied deeply, references to objects inside the copied
+    // hierarchy point at their copies, other engine objects are shared; other fields start anew.
     static class Cloner
     {
         internal static T Clone<T>(T original, Transform parent) where T : Object
@@ -395,7 +411,7 @@ namespace UnityEngine
             foreach (Component c in src.Components)
             {
                 if (c is Transform) continue;
-                var n = (Component)RuntimeHelpers.GetUninitializedObject(c.GetType());
+                var n = (Component)Activator.CreateInstance(c.GetType(), true);
                 n._gameObject = go;
                 n.name = src.name;
                 go.Components.Add(n);
@@ -421,10 +437,14 @@ namespace UnityEngine
             {
                 if (t == typeof(Behaviour)) ((Behaviour)dst).enabled = ((Behaviour)src).enabled;
                 if (Engine.Contains(t)) continue;
-                foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                foreach (FieldInfo f in Serialized(t, t.Assembly == typeof(Object).Assembly))
                     f.SetValue(dst, Value(f.GetValue(src), map, false));
             }
         }
+
+        static IEnumerable<FieldInfo> Serialized(Type t, bool all) =>
+            t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
+                .Where(f => all || f.IsPublic && !f.IsInitOnly);
 
         static object Value(object v, Dictionary<object, object> map, bool asset)
         {
@@ -448,10 +468,11 @@ namespace UnityEngine
                 return copy;
             }
             if (!t.IsSerializable) return v;
-            object n = RuntimeHelpers.GetUninitializedObject(t);
+            object n = t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
+                ? Activator.CreateInstance(t, true) : RuntimeHelpers.GetUninitializedObject(t);
             map[v] = n;
             for (Type b = t; b != null; b = b.BaseType)
-                foreach (FieldInfo f in b.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                foreach (FieldInfo f in Serialized(b, asset))
                     f.SetValue(n, Value(f.GetValue(v), map, asset));
             return n;
         }

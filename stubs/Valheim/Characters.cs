@@ -195,7 +195,25 @@ public class VisEquipment : MonoBehaviour
 {
     int m_currentRightItemHash;
     int m_currentLeftItemHash;
+    GameObject m_rightItemInstance, m_leftItemInstance;
 
-    public void SetRightItem(string name) { m_currentRightItemHash = string.IsNullOrEmpty(name) ? 0 : name.GetStableHashCode(); }
-    public void SetLeftItem(string name) { m_currentLeftItemHash = string.IsNullOrEmpty(name) ? 0 : name.GetStableHashCode(); }
+    public void SetRightItem(string name) { m_currentRightItemHash = Hash(name); m_rightItemInstance = Attach(m_rightItemInstance, name); }
+    public void SetLeftItem(string name) { m_currentLeftItemHash = Hash(name); m_leftItemInstance = Attach(m_leftItemInstance, name); }
+
+    static int Hash(string name) => string.IsNullOrEmpty(name) ? 0 : name.GetStableHashCode();
+
+    // The item's skinned in-hand model goes onto the character, its bones mapped to the
+    // character's bones of the same names.
+    GameObject Attach(GameObject old, string name)
+    {
+        if (old != null) Destroy(old);
+        GameObject prefab = string.IsNullOrEmpty(name) || ObjectDB.instance == null ? null : ObjectDB.instance.GetItemPrefab(name);
+        SkinnedMeshRenderer smr = prefab != null ? prefab.GetComponentInChildren<SkinnedMeshRenderer>(true) : null;
+        if (smr == null) return null;
+        GameObject instance = Instantiate(smr.gameObject, transform);
+        Transform[] own = GetComponentsInChildren<Transform>(true);
+        SkinnedMeshRenderer copy = instance.GetComponent<SkinnedMeshRenderer>();
+        copy.bones = copy.bones.Select(b => b == null ? null : own.FirstOrDefault(t => t.name == b.name)).ToArray();
+        return instance;
+    }
 }
