@@ -21,7 +21,9 @@ namespace Tests
             Root = Path.Combine(Path.GetTempPath(), "dw-game-" + Guid.NewGuid().ToString("N"));
             ConfigPath = Path.Combine(Root, "config", Plugin.Guid + ".cfg");
             Directory.CreateDirectory(Path.GetDirectoryName(ConfigPath));
-            File.WriteAllText(ConfigPath, "[Debug]\nShowWeaponSettings = true\n");
+            // An install of an older version: its default swing list is migrated at start.
+            File.WriteAllText(ConfigPath, "[Debug]\nShowWeaponSettings = true\n\n[Animations]\n" +
+                "VanillaClips = DualAxes Attack 1,DualAxes Attack 2 2,DualAxes Attack 3 2,DualAxes Attack 4\n");
             World.LoadPlugins(Root);
             World.StartGame();
             Engine.Frame(1f / 30f);
@@ -56,6 +58,22 @@ namespace Tests
                 System.Threading.Thread.Sleep(5);
             }
             return true;
+        }
+
+        /// <summary>The host example run in a folder of its own (a copy of the test build), with the files given next to the plug-in.</summary>
+        internal static string RunHost(string args, params (string name, string text)[] files)
+        {
+            string from = Path.GetDirectoryName(typeof(World).Assembly.Location);
+            string dir = Path.Combine(Path.GetTempPath(), "dw-host-" + Path.GetRandomFileName());
+            Directory.CreateDirectory(dir);
+            foreach (string f in Directory.GetFiles(from)) File.Copy(f, Path.Combine(dir, Path.GetFileName(f)));
+            foreach (var (name, text) in files) File.WriteAllText(Path.Combine(dir, name), text);
+            var run = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("dotnet", "ValheimHost.dll " + args)
+                { WorkingDirectory = dir, RedirectStandardOutput = true, UseShellExecute = false });
+            string output = run.StandardOutput.ReadToEnd();
+            run.WaitForExit();
+            if (run.ExitCode != 0) throw new InvalidOperationException("the host example failed:\n" + output);
+            return output;
         }
 
         /// <summary>Everything written to the console while the action runs.</summary>

@@ -22,7 +22,7 @@ namespace Tests
             _player = PlayerRig.Spawn("Tester", leftThumb);
             Player.m_localPlayer = _player;
             ItemDrop.ItemData item = PlayerRig.Hold(_player, prefab);
-            Frames(3);
+            Frames(20);
             return item;
         }
 
@@ -31,7 +31,7 @@ namespace Tests
         HitData.DamageTypes Swing(bool secondary)
         {
             Assert.True(_player.StartAttack(secondary));
-            Frames(45);
+            Frames(60);
             Assert.False(_player.InAttack());
             return _player.m_lastHit.m_damage;
         }

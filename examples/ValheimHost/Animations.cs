@@ -38,13 +38,19 @@ namespace ValheimHost
                 for (int i = 0; i < names.Length; i++)
                 {
                     var clip = new AnimationClip { name = names[i], length = 1.2f };
-                    clip.events = new[]
+                    var events = new List<AnimationEvent>
                     {
                         new AnimationEvent { functionName = "OnAttackStart", time = 0.05f },
-                        new AnimationEvent { functionName = "Hit", time = 0.5f },
+                        new AnimationEvent { functionName = "Hit", time = 0.5f, intParameter = 1 },
                         new AnimationEvent { functionName = "Chain", time = 0.8f },
                         new AnimationEvent { functionName = "Speed", time = 0.9f, floatParameter = 1f },
                     };
+                    // The third dual axe swing hits twice; the first one sounds until its very end.
+                    if (clip.name == "DualAxes Attack 3 2") events.Add(new AnimationEvent { functionName = "Hit", time = 0.65f, intParameter = 2 });
+                    if (clip.name == "DualAxes Attack 1") events.Add(new AnimationEvent { functionName = "OnAttackEnd", time = 1.19f });
+                    clip.events = events.ToArray();
+                    // The game's swing turns the spine.
+                    clip.SetCurve("Armature/Hips/Spine", typeof(Transform), "localEulerAngles.y", new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1.2f, 30f)));
                     clips.Add(clip);
                     states[names.Length > 1 ? state + i : state] = clip.name;
                 }

@@ -30,6 +30,7 @@ namespace ValheimHost
             var bones = new Dictionary<HumanBodyBones, string> { { HumanBodyBones.Hips, "Hips" } };
             Transform hips = Bone(visual.transform, "Armature/Hips", new Vector3(0f, 1f, 0f));
             Transform spine = Bone(hips, "Spine", new Vector3(0f, 0.3f, 0f));
+            bones[HumanBodyBones.Spine] = spine.name;
             foreach (string side in new[] { "Left", "Right" })
             {
                 float x = side == "Left" ? -1f : 1f;

@@ -59,7 +59,8 @@ namespace ValheimHost
             Console.WriteLine("Player spawned with " + string.Join(", ", player.transform.GetComponents<Component>().Select(c => c.GetType().Name)));
             ItemDrop.ItemData item = PlayerRig.Hold(player, hold);
             Console.WriteLine("holding " + hold + " (" + item.m_shared.m_name + ", " + item.m_shared.m_itemType + ")");
-            Frames(10);
+            // Long enough for the plug-in's four-times-a-second check to switch the swings.
+            Frames(20);
             var before = player.GetComponent<BeforeGrips>();
             var after = player.GetComponent<AfterGrips>();
             Console.WriteLine("thumb tip to its target: right " + before.RightThumb.ToString("0.0000") + " m -> " + after.RightThumb.ToString("0.0000") +
@@ -76,6 +77,19 @@ namespace ValheimHost
                 Console.WriteLine((secondary ? "heavy attack" : "attack") + " '" + attack.m_attackAnimation + "' plays clip '" + clip + "', dealt " +
                     (player.m_lastHit != null ? Damage(d, default(HitData.DamageTypes)).Replace(" (+0/level)", "") : "nothing"));
             }
+
+            Animator anim = player.GetComponentInChildren<Animator>();
+            if (anim.runtimeAnimatorController is AnimatorOverrideController over)
+            {
+                var pairs = new System.Collections.Generic.List<System.Collections.Generic.KeyValuePair<AnimationClip, AnimationClip>>();
+                over.GetOverrides(pairs);
+                foreach (var pair in pairs.Where(p => p.Value != null && p.Value != p.Key))
+                    Console.WriteLine("  " + pair.Key.name + " -> " + pair.Value.name + ": " + string.Join(", ", pair.Value.events.Select(e => e.functionName + "@" + e.time.ToString("0.00"))));
+            }
+            string captures = System.IO.Path.Combine(BepInEx.Paths.BepInExRootPath, "DualWeapons_capture");
+            if (System.IO.Directory.Exists(captures))
+                foreach (string file in System.IO.Directory.GetFiles(captures).OrderBy(f => f))
+                    Console.WriteLine("capture file " + file + " (" + System.IO.File.ReadAllLines(file).Length + " lines)");
 
             Frames(5);
             float standing = after.LeftFingers;

@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine's animation classes: animators with a humanoid bone map, bool
 // parameters and the clip that plays; controllers and override controllers; clips holding a
-// length and events (no curves); humanoid poses read from and written to the rig's transforms;
+// length, events and Euler angle curves; humanoid poses read from and written to the rig's transforms;
 // and asset bundles.
 //
 // The stand-in cannot read a real engine bundle. AssetBundle.LoadFromMemory reads a plain text
@@ -70,8 +70,24 @@ namespace UnityEngine
             intParameter = e.intParameter, stringParameter = e.stringParameter
         };
 
-        // The stand-in's clips hold no curves, so sampling leaves the pose as it is.
-        public void SampleAnimation(GameObject go, float time) { }
+        readonly List<(string path, string property, AnimationCurve curve)> _curves = new List<(string, string, AnimationCurve)>();
+
+        /// <summary>A curve for one Euler angle of a transform ("localEulerAngles.x", ".y" or ".z").</summary>
+        public void SetCurve(string relativePath, Type type, string propertyName, AnimationCurve curve) { _curves.Add((relativePath, propertyName, curve)); }
+
+        /// <summary>Puts the clip's pose at that time onto the object's transforms.</summary>
+        public void SampleAnimation(GameObject go, float time)
+        {
+            foreach (var (path, property, curve) in _curves)
+            {
+                Transform t = path.Length == 0 ? go.transform : go.transform.Find(path);
+                if (t == null) continue;
+                Vector3 e = t.localEulerAngles;
+                float v = curve.Evaluate(time);
+                if (property.EndsWith(".x")) e.x = v; else if (property.EndsWith(".y")) e.y = v; else e.z = v;
+                t.localEulerAngles = e;
+            }
+        }
     }
 
     public struct AnimatorClipInfo

@@ -295,6 +295,17 @@ namespace UnityEngine
     {
         public Keyframe[] keys;
         public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
+
+        /// <summary>Linear between the keys, held flat past either end.</summary>
+        public float Evaluate(float time)
+        {
+            if (keys.Length == 0) return 0f;
+            if (time <= keys[0].time) return keys[0].value;
+            for (int i = 1; i < keys.Length; i++)
+                if (time <= keys[i].time)
+                    return keys[i - 1].value + (keys[i].value - keys[i - 1].value) * (time - keys[i - 1].time) / (keys[i].time - keys[i - 1].time);
+            return keys[keys.Length - 1].value;
+        }
     }
 
     public struct GradientColorKey

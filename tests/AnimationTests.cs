@@ -1,0 +1,184 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using BepInEx.Configuration;
+using DualWeapons;
+using UnityEngine;
+using ValheimHost;
+using Xunit;
+
+namespace Tests
+{
+    public class AnimationTests : IDisposable
+    {
+        Player _player;
+
+        public AnimationTests() { Game.Start(); }
+
+        public void Dispose() { if (_player != null) UnityEngine.Object.Destroy(_player.gameObject); }
+
+        static void Frames(int n) { for (int i = 0; i < n; i++) Engine.Frame(1f / 30f); }
+
+        Animator Hold(string prefab)
+        {
+            if (_player == null) { _player = PlayerRig.Spawn("Animated"); Player.m_localPlayer = _player; }
+            PlayerRig.Hold(_player, prefab);
+            Frames(20);
+            return _player.GetComponentInChildren<Animator>();
+        }
+
+        string Swing(bool secondary)
+        {
+            _player.StartAttack(secondary);
+            string clip = _player.GetCurrentAttack().PlayingClip.name;
+            Frames(50);
+            return clip;
+        }
+
+        static ConfigEntry<string> VanillaClips =>
+            World.Loader.transform.GetComponent<Plugin>().Config.Bind("Animations", "VanillaClips", "");
+
+        static List<KeyValuePair<AnimationClip, AnimationClip>> Overrides(Animator anim)
+        {
+            var pairs = new List<KeyValuePair<AnimationClip, AnimationClip>>();
+            (anim.runtimeAnimatorController as AnimatorOverrideController)?.GetOverrides(pairs);
+            return pairs.Where(p => p.Value != null && p.Value != p.Key).ToList();
+        }
+
+        static string Events(AnimationClip c) => string.Join(" ", c.events.Select(e => e.functionName + "@" + e.time.ToString("0.00")));
+
+        [Fact]
+        public void MaceSwingsPlayTheBundleClipsInComboOrder()
+        {
+            Hold("BlackForestDualMaces");
+            Assert.Equal(new[] { "DualMace_Swing1_Left", "DualMace_Swing2_Right", "DualMace_Finisher_Both", "DualMace_Swing1_Left" },
+                new[] { Swing(false), Swing(false), Swing(false), Swing(false) });
+            Assert.Equal("DualMace_Heavy", Swing(true));
+            // Something else in hand: the game's clips again.
+            Hold("SwampDualAxes");
+            Assert.Equal(new[] { "DualAxes Attack 1", "DualAxes Attack 2 2" }, new[] { Swing(false), Swing(false) });
+            Assert.Equal("DualAxes Attack Cleave", Swing(true));
+        }
+
+        [Fact]
+        public void CaptureWritesEachNewClipAndRestoresThePose()
+        {
+            Hold("MaceBronze");
+            Transform spine = PlayerRig.Find(_player, "Spine");
+            Quaternion rest = spine.localRotation;
+            string dir = Path.Combine(Game.Root, "DualWeapons_capture");
+            Swing(false);
+            Swing(false);
+            string[] files = Directory.GetFiles(dir).Select(Path.GetFileName).OrderBy(f => f).ToArray();
+            Assert.Equal(new[] { "Mace Attack 1.txt", "Mace Attack 2.txt" }, files.Select(f => f.Substring(3)));
+            string[] lines = File.ReadAllLines(Path.Combine(dir, files[0]));
+            Assert.Equal(new[] { "clip Mace Attack 1", "length 1.2" }, lines.Take(2));
+            Assert.StartsWith("muscles ", lines[2]);
+            Assert.Contains("event Hit 0.5", lines);
+            string[] frames = lines.Where(l => l.StartsWith("F ")).ToArray();
+            Assert.Equal(Mathf.CeilToInt(1.2f * 30f) + 1, frames.Length);
+            Assert.StartsWith("F 0.03333 ", frames[1]);
+            // The clip turns the spine 30 degrees by its end; the pose found before is put back.
+            int spineY = 9 + Array.IndexOf(lines[2].Substring("muscles ".Length).Split('|'), "Spine Y");
+            Assert.Equal("0", frames[0].Split(' ')[spineY]);
+            Assert.Equal("0.16667", frames[frames.Length - 1].Split(' ')[spineY]);
+            Assert.True(Quaternion.Angle(rest, spine.localRotation) < 0.1f);
+            // A clip already written is not written again.
+            Swing(false);
+            Swing(false);
+            Assert.Equal(3, Directory.GetFiles(dir).Length);
+        }
+
+        [Fact]
+        public void SwingNamesDecideTheComboAndTheMapping()
+        {
+            // The four-name default of an older version was migrated to three names at start.
+            Assert.Contains("VanillaClips = DualAxes Attack 1,DualAxes Attack 2 2,DualAxes Attack 3 2" + Environment.NewLine, File.ReadAllText(Game.ConfigPath));
+            string before = VanillaClips.Value;
+            try
+            {
+                VanillaClips.Value = "A,B,,C";
+                Assert.Equal(3, MaceAnimations.ComboLength);
+                VanillaClips.Value = "A,B,C,D,E";
+                Assert.Equal(4, MaceAnimations.ComboLength);
+                // Four names: the third swing is used and the finisher goes last.
+                VanillaClips.Value = before + ",DualAxes Attack 4";
+                var map = Overrides(Hold("BlackForestDualMaces")).ToDictionary(p => p.Key.name, p => p.Value.name);
+                Assert.Equal("DualMace_Swing3_Left", map["DualAxes Attack 3 2"]);
+                Assert.Equal("DualMace_Finisher_Both", map["DualAxes Attack 4"]);
+                Dispose();
+                _player = null;
+                // A name the controller lacks: nothing is replaced.
+                VanillaClips.Value = before + ",No Such Clip";
+                string log = Game.Log(() => Hold("BlackForestDualMaces"));
+                Assert.Contains("Not found: No Such Clip", log);
+                Assert.IsNotType<AnimatorOverrideController>(_player.GetComponentInChildren<Animator>().runtimeAnimatorController);
+            }
+            finally { VanillaClips.Value = before; }
+        }
+
+        [Fact]
+        public void GameEventsAreMovedOntoTheBundleClips()
+        {
+            var map = Overrides(Hold("BlackForestDualMaces")).ToDictionary(p => p.Key.name, p => p.Value);
+            // One hit of our own in the middle: the start keeps its distance to the hit, the chain
+            // follows by the delay, a late event is clamped inside the clip, Speed is dropped.
+            Assert.Equal("OnAttackStart@0.10 Hit@0.55 Chain@0.80 OnAttackEnd@1.09", Events(map["DualAxes Attack 1"]));
+            // Two hits of our own for the game's one: the extra hit is added; an early event is clamped.
+            Assert.Equal("OnAttackStart@0.01 Hit@0.40 Hit@0.70 Chain@0.95", Events(map["DualAxes Attack 2 2"]));
+            Assert.Equal(new[] { 1, 1 }, map["DualAxes Attack 2 2"].events.Where(e => e.functionName == "Hit").Select(e => e.intParameter));
+            // Two game hits for our one: the second is dropped; our own Chain time is kept.
+            Assert.Equal("OnAttackStart@0.15 Hit@0.60 Chain@1.00", Events(map["DualAxes Attack 3 2"]));
+        }
+
+        [Fact]
+        public void ControllerTakenOverThreeTimesPausesTheSwings()
+        {
+            Animator anim = Hold("BlackForestDualMaces");
+            RuntimeAnimatorController game = ((AnimatorOverrideController)anim.runtimeAnimatorController).runtimeAnimatorController;
+            string log = Game.Log(() =>
+            {
+                for (int i = 0; i < 3; i++)
+                {
+                    Assert.IsType<AnimatorOverrideController>(anim.runtimeAnimatorController);
+                    anim.runtimeAnimatorController = game;
+                    Frames(20);
+                }
+            });
+            Assert.Contains("custom mace swings paused for 2 minutes", log);
+            Assert.Same(game, anim.runtimeAnimatorController);
+            Assert.Equal("DualAxes Attack 1", Swing(false));
+
+            // Destroyed animators are dropped from the plug-in's list.
+            var states = (IDictionary)typeof(MaceAnimations).GetField("States", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            Assert.Contains(anim, states.Keys.Cast<Animator>());
+            Dispose();
+            _player = null;
+            Frames(10);
+            Assert.DoesNotContain(states.Keys.Cast<object>(), k => ReferenceEquals(k, anim));
+        }
+
+        [Fact]
+        public void BundleNextToThePluginIsUsedOrTurnsTheFeatureOff()
+        {
+            const string head = "UnityFS-standin 1\n";
+            string own = Game.RunHost("--hold BlackForestDualMaces", ("dualmace_anims", head +
+                "clip DualMace_Swing1_Left 0.9 Hit@0.3\nclip DualMace_Swing2_Right 0.9\nclip DualMace_Swing3_Left 0.9\nclip DualMace_Finisher_Both 0.9\n"));
+            Assert.Contains("DualMace_Swing1_Left events: OnAttackStart@0.01, Hit@0.30", own);
+            Assert.Contains("plays clip 'DualMace_Swing1_Left'", own);
+            // No heavy clip in it: the heavy attack keeps the game's clip.
+            Assert.Contains("heavy attack 'dualaxes_secondary' plays clip 'DualAxes Attack Cleave'", own);
+
+            string missing = Game.RunHost("--hold BlackForestDualMaces", ("dualmace_anims", head + "clip DualMace_Swing1_Left 1\n"));
+            Assert.Contains("clip 'DualMace_Swing2_Right' is missing from the bundle", missing);
+            Assert.Contains("plays clip 'DualAxes Attack 1'", missing);
+
+            string unreadable = Game.RunHost("--hold BlackForestDualMaces", ("dualmace_anims", "not a bundle"));
+            Assert.Contains("the bundle could not be loaded", unreadable);
+            Assert.Contains("plays clip 'DualAxes Attack 1'", unreadable);
+        }
+    }
+}
