@@ -87,12 +87,14 @@ namespace ValheimHost
     public class PoseDriver : MonoBehaviour
     {
         public static readonly Quaternion Closed = Quaternion.Euler(0f, 0f, 50f), Open = Quaternion.identity;
+        static readonly int Crouching = Animator.StringToHash("crouching");
         Player _player;
 
         void Awake() { _player = GetComponent<Player>(); }
 
         void Update()
         {
+            GetComponentInChildren<Animator>().SetBool(Crouching, _player.IsCrouching());
             foreach (Transform t in GetComponentsInChildren<Transform>(true))
             {
                 if (!t.name.Contains("Hand") || t.name.EndsWith("Hand")) continue;

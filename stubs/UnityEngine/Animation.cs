@@ -177,8 +177,6 @@ namespace UnityEngine
 
         public bool GetBool(int id) => _bools.TryGetValue(id, out bool b) && b;
         public void SetBool(int id, bool value) { _bools[id] = value; }
-        public bool GetBool(string name) => GetBool(StringToHash(name));
-        public void SetBool(string name, bool value) => SetBool(StringToHash(name), value);
 
         /// <summary>Plays the clip of the state of that name (or its replacement) on layer 0.</summary>
         public void Play(string state)

@@ -3,7 +3,6 @@
 // (Awake at once, Start before the first frame, Update then LateUpdate by DefaultExecutionOrder),
 // Instantiate as a deep copy, and Engine.Frame, the host-facing step that runs one frame.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
@@ -33,8 +32,6 @@ namespace UnityEngine
             else if (o is Component c && !(c is Transform)) c.Remove();
             else o._destroyed = true;
         }
-
-        public static void DestroyImmediate(Object o) => Destroy(o);
 
         public static T Instantiate<T>(T original) where T : Object => Cloner.Clone(original, null);
         public static T Instantiate<T>(T original, Transform parent) where T : Object => Cloner.Clone(original, parent);
@@ -251,7 +248,7 @@ namespace UnityEngine
         public DefaultExecutionOrder(int order) { this.order = order; }
     }
 
-    public sealed class Transform : Component, IEnumerable
+    public sealed class Transform : Component
     {
         internal Transform _parent;
         internal readonly List<Transform> Children = new List<Transform>();
@@ -262,8 +259,6 @@ namespace UnityEngine
         public Transform parent { get { return _parent; } set { SetParent(value); } }
         public int childCount => Children.Count;
         public Transform GetChild(int i) => Children[i];
-        public IEnumerator GetEnumerator() => Children.ToArray().GetEnumerator();
-        public Transform root => _parent == null ? this : _parent.root;
 
         public void SetParent(Transform p, bool worldPositionStays = true)
         {
@@ -299,8 +294,6 @@ namespace UnityEngine
         }
 
         public Vector3 localEulerAngles { get { return localRotation.eulerAngles; } set { localRotation = Quaternion.Euler(value); } }
-        public Vector3 eulerAngles => rotation.eulerAngles;
-        public Vector3 lossyScale => _parent == null ? localScale : Vector3.Scale(_parent.lossyScale, localScale);
 
         public Matrix4x4 localToWorldMatrix => _parent == null
             ? Matrix4x4.TRS(localPosition, localRotation, localScale)
@@ -359,8 +352,6 @@ namespace UnityEngine
     public static class Debug
     {
         public static void Log(object message) => Console.WriteLine(message);
-        public static void LogWarning(object message) => Console.WriteLine("Warning: " + message);
-        public static void LogError(object message) => Console.WriteLine("Error: " + message);
         public static void LogException(Exception e) => Console.WriteLine("Exception: " + e);
     }
 
@@ -376,8 +367,7 @@ namespace UnityEngine
     {
         internal static T Clone<T>(T original, Transform parent) where T : Object
         {
-            GameObject src = original is GameObject g ? g : (original as Component)?.gameObject;
-            if (src == null) return (T)CloneAsset(original);
+            GameObject src = original is GameObject g ? g : ((Component)(Object)original).gameObject;
             var map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
             GameObject copy = CopyTree(src, map);
             copy.name = src.name + "(Clone)";
@@ -386,17 +376,6 @@ namespace UnityEngine
             if (parent != null) copy.transform.SetParent(parent, false);
             Activate(copy);
             return (T)map[original];
-        }
-
-        static Object CloneAsset(Object o)
-        {
-            var copy = (Object)RuntimeHelpers.GetUninitializedObject(o.GetType());
-            var map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance) { [o] = copy };
-            for (Type t = o.GetType(); t != null; t = t.BaseType)
-                foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    f.SetValue(copy, Value(f.GetValue(o), map, true));
-            copy.name = o.name + "(Clone)";
-            return copy;
         }
 
         static GameObject CopyTree(GameObject src, Dictionary<object, object> map)
@@ -413,7 +392,6 @@ namespace UnityEngine
                 if (c is Transform) continue;
                 var n = (Component)Activator.CreateInstance(c.GetType(), true);
                 n._gameObject = go;
-                n.name = src.name;
                 go.Components.Add(n);
                 map[c] = n;
             }
@@ -429,16 +407,16 @@ namespace UnityEngine
             foreach (Transform child in go.transform.Children.ToArray()) Activate(child.gameObject);
         }
 
-        static readonly HashSet<Type> Engine = new HashSet<Type> { typeof(Object), typeof(Component), typeof(Behaviour), typeof(MonoBehaviour) };
+        static readonly HashSet<Type> EngineBases = new HashSet<Type> { typeof(Object), typeof(Component), typeof(Behaviour), typeof(MonoBehaviour) };
 
         static void CopyFields(Component src, Component dst, Dictionary<object, object> map)
         {
             for (Type t = src.GetType(); t != null; t = t.BaseType)
             {
                 if (t == typeof(Behaviour)) ((Behaviour)dst).enabled = ((Behaviour)src).enabled;
-                if (Engine.Contains(t)) continue;
+                if (EngineBases.Contains(t)) continue;
                 foreach (FieldInfo f in Serialized(t, t.Assembly == typeof(Object).Assembly))
-                    f.SetValue(dst, Value(f.GetValue(src), map, false));
+                    f.SetValue(dst, Value(f.GetValue(src), map));
             }
         }
 
@@ -446,25 +424,25 @@ namespace UnityEngine
             t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
                 .Where(f => all || f.IsPublic && !f.IsInitOnly);
 
-        static object Value(object v, Dictionary<object, object> map, bool asset)
+        static object Value(object v, Dictionary<object, object> map)
         {
             if (v == null) return null;
             Type t = v.GetType();
-            if (t.IsPrimitive || t.IsEnum || v is string || v is Delegate || t.IsValueType) return v;
+            if (t.IsValueType || v is string || v is Delegate) return v;
             if (map.TryGetValue(v, out object done)) return done;
             if (v is Object) return v;
             if (v is Array a)
             {
                 Array copy = (Array)a.Clone();
                 map[v] = copy;
-                for (int i = 0; i < a.Length; i++) copy.SetValue(Value(a.GetValue(i), map, asset), i);
+                for (int i = 0; i < a.Length; i++) copy.SetValue(Value(a.GetValue(i), map), i);
                 return copy;
             }
-            if (v is IList list && t.IsGenericType)
+            if (v is System.Collections.IList list && t.IsGenericType)
             {
-                var copy = (IList)Activator.CreateInstance(t);
+                var copy = (System.Collections.IList)Activator.CreateInstance(t);
                 map[v] = copy;
-                foreach (object o in list) copy.Add(Value(o, map, asset));
+                foreach (object o in list) copy.Add(Value(o, map));
                 return copy;
             }
             if (!t.IsSerializable) return v;
@@ -472,8 +450,8 @@ namespace UnityEngine
                 ? Activator.CreateInstance(t, true) : RuntimeHelpers.GetUninitializedObject(t);
             map[v] = n;
             for (Type b = t; b != null; b = b.BaseType)
-                foreach (FieldInfo f in Serialized(b, asset))
-                    f.SetValue(n, Value(f.GetValue(v), map, asset));
+                foreach (FieldInfo f in Serialized(b, false))
+                    f.SetValue(n, Value(f.GetValue(v), map));
             return n;
         }
     }

@@ -17,8 +17,8 @@ namespace UnityEngine
 {
     public struct BoneWeight
     {
-        public int boneIndex0, boneIndex1, boneIndex2, boneIndex3;
-        public float weight0, weight1, weight2, weight3;
+        public int boneIndex0, boneIndex1;
+        public float weight0, weight1;
     }
 
     public sealed class Mesh : Object
@@ -122,7 +122,6 @@ namespace UnityEngine
         public void SetTexture(string property, Texture value) { _textures[property] = value; }
         public Texture GetTexture(string property) => _textures.TryGetValue(property, out Texture t) ? t : null;
         public void SetFloat(string property, float value) { _floats[property] = value; }
-        public float GetFloat(string property) => _floats.TryGetValue(property, out float f) ? f : 0f;
         public void SetColor(string property, Color value) { _colors[property] = value; }
         public Color GetColor(string property) => _colors.TryGetValue(property, out Color c) ? c : Color.clear;
         public void EnableKeyword(string keyword) { _keywords.Add(keyword); }
@@ -130,8 +129,8 @@ namespace UnityEngine
         public bool IsKeywordEnabled(string keyword) => _keywords.Contains(keyword);
     }
 
-    public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, DXT1 = 10, DXT5 = 12 }
-    public enum FilterMode { Point, Bilinear, Trilinear }
+    public enum TextureFormat { RGBA32 = 4, DXT5 = 12 }
+    public enum FilterMode { Point, Bilinear }
     public enum TextureWrapMode { Repeat, Clamp }
 
     public class Texture : Object
@@ -160,12 +159,11 @@ namespace UnityEngine
 
         internal void Reinitialize(int w, int h) { width = w; height = h; _pixels = new Color[w * h]; }
 
-        static int BytesPerPixel(TextureFormat f) => f == TextureFormat.Alpha8 ? 1 : f == TextureFormat.RGB24 ? 3 : 4;
-
         // Accepts exactly the byte count of the base level, or of the whole mip chain when it has one.
         public void LoadRawTextureData(byte[] data)
         {
-            int bpp = BytesPerPixel(format), size = width * height * bpp, chain = size;
+            const int bpp = 4;
+            int size = width * height * bpp, chain = size;
             for (int w = width, h = height; _mipChain && (w > 1 || h > 1);)
             {
                 w = Math.Max(1, w / 2); h = Math.Max(1, h / 2);
@@ -176,23 +174,15 @@ namespace UnityEngine
             for (int i = 0; i < width * height; i++)
             {
                 int o = i * bpp;
-                _pixels[i] = bpp == 4 ? new Color(data[o] / 255f, data[o + 1] / 255f, data[o + 2] / 255f, data[o + 3] / 255f)
-                    : bpp == 3 ? new Color(data[o] / 255f, data[o + 1] / 255f, data[o + 2] / 255f, 1f)
-                    : new Color(0f, 0f, 0f, data[o] / 255f);
+                _pixels[i] = new Color(data[o] / 255f, data[o + 1] / 255f, data[o + 2] / 255f, data[o + 3] / 255f);
             }
         }
 
         public void SetPixel(int x, int y, Color c) { _pixels[y * width + x] = c; }
-        public Color GetPixel(int x, int y) => _pixels[y * width + x];
         public void SetPixels(Color[] colors)
         {
             if (colors.Length != _pixels.Length) throw new ArgumentException("SetPixels: the array size does not match the texture");
             _pixels = (Color[])colors.Clone();
-        }
-        public Color[] GetPixels()
-        {
-            if (!isReadable) throw new UnityException("Texture '" + name + "' is not readable");
-            return (Color[])_pixels.Clone();
         }
 
         public void Apply(bool updateMipmaps = true, bool makeNoLongerReadable = false)
@@ -227,17 +217,13 @@ namespace UnityEngine
     public sealed class Sprite : Object
     {
         public Texture2D texture { get; private set; }
-        public Rect rect { get; private set; }
-        public Vector2 pivot { get; private set; }
 
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) =>
-            new Sprite { texture = texture, rect = rect, pivot = new Vector2(rect.width * pivot.x, rect.height * pivot.y) };
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite { texture = texture };
     }
 
     public class Renderer : Component
     {
         Material[] _materials = new Material[0];
-        public bool enabled = true;
         public ShadowCastingMode shadowCastingMode = ShadowCastingMode.On;
         public bool receiveShadows = true;
 
@@ -262,7 +248,6 @@ namespace UnityEngine
     {
         Mesh _mesh;
         public Transform[] bones = new Transform[0];
-        public Transform rootBone;
         // The renderer keeps its own copy of the bounds of the mesh it was handed.
         public Bounds localBounds;
 

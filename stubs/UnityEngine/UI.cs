@@ -10,7 +10,6 @@ namespace UnityEngine.Events
     {
         readonly List<UnityAction> _listeners = new List<UnityAction>();
         public void AddListener(UnityAction call) { _listeners.Add(call); }
-        public void RemoveAllListeners() { _listeners.Clear(); }
         public void Invoke() { foreach (UnityAction a in _listeners.ToArray()) a(); }
     }
 }

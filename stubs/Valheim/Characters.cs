@@ -82,12 +82,7 @@ public class Attack
     // The weapon's damage at its quality, read now, times this attack's multiplier.
     void Hit()
     {
-        m_character.m_lastHit = new HitData
-        {
-            m_damage = m_weapon.GetDamage() * m_damageMultiplier,
-            m_pushForce = m_weapon.m_shared.m_attackForce * m_forceMultiplier,
-            m_staggerMultiplier = m_staggerMultiplier
-        };
+        m_character.m_lastHit = new HitData { m_damage = m_weapon.GetDamage() * m_damageMultiplier };
         m_character.m_hits.Add(m_character.m_lastHit);
     }
 }
@@ -119,7 +114,6 @@ public class Humanoid : Character
     }
 
     public ItemDrop.ItemData GetRightItem() => m_rightItem;
-    public ItemDrop.ItemData GetLeftItem() => m_leftItem;
     public Attack GetCurrentAttack() => m_currentAttack;
 
     /// <summary>Equips an item in the hand(s) its item type takes, as the game does.</summary>

@@ -44,12 +44,9 @@ public class HitData
             m_poison = m_poison + b.m_poison * f, m_spirit = m_spirit + b.m_spirit * f
         };
 
-        public float GetTotalDamage() => m_damage + m_blunt + m_slash + m_pierce + m_chop + m_pickaxe + m_fire + m_frost + m_lightning + m_poison + m_spirit;
     }
 
     public DamageTypes m_damage;
-    public float m_pushForce;
-    public float m_staggerMultiplier;
 }
 
 public static class Skills
@@ -73,8 +70,6 @@ public class EffectList
         public GameObject m_prefab;
         public bool m_enabled = true;
         public int m_variant = -1;
-        public bool m_attach;
-        public bool m_scale;
     }
 
     public EffectData[] m_effectPrefabs = new EffectData[0];
@@ -94,7 +89,6 @@ public class ItemDrop : MonoBehaviour
             public string m_description = "";
             public ItemType m_itemType = ItemType.OneHandedWeapon;
             public Sprite[] m_icons = new Sprite[0];
-            public int m_maxQuality = 4;
             public float m_maxDurability = 100f, m_durabilityPerLevel = 50f;
             public Skills.SkillType m_skillType = Skills.SkillType.Swords;
             public int m_toolTier;
@@ -110,7 +104,6 @@ public class ItemDrop : MonoBehaviour
         }
 
         public int m_quality = 1;
-        public float m_durability = 100f;
         public SharedData m_shared = new SharedData();
         public GameObject m_dropPrefab;
 
