@@ -1,0 +1,61 @@
+// Small working replacement for the BepInEx mod loader's plug-in side: the plug-in base class with
+// its config file and log, the plug-in attributes, and the loader's paths (set by the host).
+using System;
+using System.IO;
+using System.Reflection;
+using BepInEx.Configuration;
+using BepInEx.Logging;
+using UnityEngine;
+
+namespace BepInEx
+{
+    [AttributeUsage(AttributeTargets.Class)]
+    public sealed class BepInPlugin : Attribute
+    {
+        public string GUID { get; }
+        public string Name { get; }
+        public Version Version { get; }
+        public BepInPlugin(string GUID, string Name, string Version) { this.GUID = GUID; this.Name = Name; this.Version = new Version(Version); }
+    }
+
+    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
+    public sealed class BepInDependency : Attribute
+    {
+        public string DependencyGUID { get; }
+        public BepInDependency(string DependencyGUID) { this.DependencyGUID = DependencyGUID; }
+    }
+
+    public static class Paths
+    {
+        static string _config;
+        /// <summary>The loader's root folder; the host sets it.</summary>
+        public static string BepInExRootPath { get; set; } = Path.GetFullPath("BepInEx");
+        public static string ConfigPath { get { return _config ?? Path.Combine(BepInExRootPath, "config"); } set { _config = value; } }
+    }
+
+    public abstract class BaseUnityPlugin : MonoBehaviour
+    {
+        public ConfigFile Config { get; }
+        protected ManualLogSource Logger { get; }
+
+        protected BaseUnityPlugin()
+        {
+            BepInPlugin info = GetType().GetCustomAttribute<BepInPlugin>();
+            if (info == null) throw new InvalidOperationException(GetType().FullName + " has no BepInPlugin attribute");
+            Logger = new ManualLogSource(info.Name);
+            Config = new ConfigFile(Path.Combine(Paths.ConfigPath, info.GUID + ".cfg"), false);
+        }
+    }
+}
+
+namespace BepInEx.Logging
+{
+    public class ManualLogSource
+    {
+        public string SourceName { get; }
+        public ManualLogSource(string sourceName) { SourceName = sourceName; }
+        void Log(string level, object data) => Console.WriteLine("[" + level.PadRight(7) + ":" + SourceName.PadLeft(10) + "] " + data);
+        public void LogInfo(object data) => Log("Info", data);
+        public void LogWarning(object data) => Log("Warning", data);
+    }
+}
