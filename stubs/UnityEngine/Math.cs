@@ -144,7 +144,7 @@ namespace UnityEngine
             }
         }
 
-        static float Wrap(float a) { a %= 360f; return a < 0f ? a + 360f : a; }
+        static float Wrap(float a) { a %= 360f; return a < 0f ? a + 360f : a + 0f; }
         public override string ToString() => "(" + x.ToString("F5", CultureInfo.InvariantCulture) + ", " + y.ToString("F5", CultureInfo.InvariantCulture) + ", " + z.ToString("F5", CultureInfo.InvariantCulture) + ", " + w.ToString("F5", CultureInfo.InvariantCulture) + ")";
     }
 
