@@ -20,13 +20,11 @@ namespace Tests
 
         public void Dispose() { if (_player != null) UnityEngine.Object.Destroy(_player.gameObject); }
 
-        static void Frames(int n) { for (int i = 0; i < n; i++) Engine.Frame(1f / 30f); }
-
         Animator Hold(string prefab)
         {
             if (_player == null) { _player = PlayerRig.Spawn("Animated"); Player.m_localPlayer = _player; }
             PlayerRig.Hold(_player, prefab);
-            Frames(20);
+            Game.Frames(20);
             return _player.GetComponentInChildren<Animator>();
         }
 
@@ -34,7 +32,7 @@ namespace Tests
         {
             _player.StartAttack(secondary);
             string clip = _player.GetCurrentAttack().PlayingClip.name;
-            Frames(50);
+            Game.Frames(50);
             return clip;
         }
 
@@ -145,7 +143,7 @@ namespace Tests
                 {
                     Assert.IsType<AnimatorOverrideController>(anim.runtimeAnimatorController);
                     anim.runtimeAnimatorController = game;
-                    Frames(20);
+                    Game.Frames(20);
                 }
             });
             Assert.Contains("custom mace swings paused for 2 minutes", log);
@@ -157,7 +155,7 @@ namespace Tests
             Assert.Contains(anim, states.Keys.Cast<Animator>());
             Dispose();
             _player = null;
-            Frames(10);
+            Game.Frames(10);
             Assert.DoesNotContain(states.Keys.Cast<object>(), k => ReferenceEquals(k, anim));
         }
 

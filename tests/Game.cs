@@ -47,6 +47,8 @@ namespace Tests
             return PrefabManager.Cache.GetPrefab<GameObject>(def.PrefabName);
         }
 
+        internal static void Frames(int n) { for (int i = 0; i < n; i++) Engine.Frame(1f / 30f); }
+
         /// <summary>Runs frames until the condition holds or the seconds run out.</summary>
         internal static bool RunUntil(Func<bool> done, float seconds)
         {

@@ -22,16 +22,14 @@ namespace Tests
             _player = PlayerRig.Spawn("Tester", leftThumb);
             Player.m_localPlayer = _player;
             ItemDrop.ItemData item = PlayerRig.Hold(_player, prefab);
-            Frames(20);
+            Game.Frames(20);
             return item;
         }
-
-        static void Frames(int n) { for (int i = 0; i < n; i++) Engine.Frame(1f / 30f); }
 
         HitData.DamageTypes Swing(bool secondary)
         {
             Assert.True(_player.StartAttack(secondary));
-            Frames(60);
+            Game.Frames(60);
             Assert.False(_player.InAttack());
             return _player.m_lastHit.m_damage;
         }
@@ -112,7 +110,7 @@ namespace Tests
         {
             Hold(prefab);
             _player.SetCrouch(true);
-            Frames(15);
+            Game.Frames(15);
             float angle = _player.GetComponent<AfterGrips>().LeftFingers;
             Dispose();
             return angle;
@@ -155,7 +153,7 @@ namespace Tests
             PoisonDrip drip = _player.GetComponentInChildren<PoisonDrip>();
             Vector3[] old = r.Select(p => p.transform.localPosition).ToArray();
             PoisonDrip.SetPoints(drip.Key, new[] { new Vector3(0.01f, 0.02f, 0.03f) });
-            Frames(1);
+            Game.Frames(1);
             Assert.Single(right.GetComponentsInChildren<ParticleSystem>());
             Assert.Equal(-0.01f, left.GetComponentInChildren<ParticleSystem>().transform.localPosition.x, 6);
             UnityEngine.Object.Destroy(drip);
