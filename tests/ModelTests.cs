@@ -2,7 +2,6 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Text;
-using BepInEx.Configuration;
 using DualWeapons;
 using Jotunn.Configs;
 using UnityEngine;

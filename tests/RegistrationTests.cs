@@ -1,9 +1,7 @@
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using BepInEx.Configuration;
 using DualWeapons;
-using Jotunn.Configs;
 using ValheimHost;
 using Xunit;
 
