@@ -1,6 +1,7 @@
 // Starts the plug-in as BepInEx and the game would, then prints what it registered.
-// Usage: dotnet run --project examples/ValheimHost [-- --seconds N]
+// Usage: dotnet run --project examples/ValheimHost [-- --hold PREFAB] [--seconds N]
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using UnityEngine;
@@ -21,9 +22,7 @@ namespace ValheimHost
                 if (args[i] == "--hold") hold = args[i + 1];
             }
 
-            World.LoadPlugins("BepInEx");
-            World.StartGame();
-            Engine.Frame(1f / 30f);
+            Start("BepInEx");
 
             Console.WriteLine();
             Console.WriteLine("Config file: " + System.IO.Path.Combine(BepInEx.Paths.ConfigPath, DualWeapons.Plugin.Guid + ".cfg"));
@@ -48,19 +47,63 @@ namespace ValheimHost
             }
         }
 
-        static void Frames(int n) { for (int i = 0; i < n; i++) Engine.Frame(1f / 30f); }
+        /// <summary>BepInEx loads the plug-ins from the root given, then the game starts and runs its first frame.</summary>
+        public static void Start(string bepInExRoot)
+        {
+            World.LoadPlugins(bepInExRoot);
+            World.StartGame();
+            Engine.Frame(1f / 30f);
+        }
+
+        public static void Frames(int n) { for (int i = 0; i < n; i++) Engine.Frame(1f / 30f); }
+
+        /// <summary>The local player spawns.</summary>
+        public static Player Spawn(string name = "Player", bool leftThumb = true)
+        {
+            Player.m_localPlayer = PlayerRig.Spawn(name, leftThumb);
+            return Player.m_localPlayer;
+        }
+
+        /// <summary>The player takes the item in hand; long enough for the plug-in's four-times-a-second check to switch the swings.</summary>
+        public static ItemDrop.ItemData Hold(Player player, string prefab)
+        {
+            ItemDrop.ItemData item = PlayerRig.Hold(player, prefab);
+            Frames(20);
+            return item;
+        }
+
+        /// <summary>
+        /// The player presses an attack and waits until it is over before the next press (at most
+        /// 20 s, so a stuck attack cannot hang the run); the hit it dealt is in m_lastHit.
+        /// </summary>
+        public static Attack Swing(Player player, bool secondary)
+        {
+            player.m_lastHit = null;
+            player.StartAttack(secondary);
+            Attack attack = player.GetCurrentAttack();
+            for (int frame = 0; frame < 600 && player.InAttack(); frame++) Engine.Frame(1f / 30f);
+            return attack;
+        }
+
+        /// <summary>The game's clips that the animator's override controller replaces, with their replacements.</summary>
+        public static List<KeyValuePair<AnimationClip, AnimationClip>> Overrides(Animator anim)
+        {
+            var pairs = new List<KeyValuePair<AnimationClip, AnimationClip>>();
+            (anim.runtimeAnimatorController as AnimatorOverrideController)?.GetOverrides(pairs);
+            return pairs.Where(p => p.Value != null && p.Value != p.Key).ToList();
+        }
+
+        public static string Events(AnimationClip clip) => string.Join(", ", clip.events.Select(e => e.functionName + "@" + e.time.ToString("0.00")));
 
         // The player spawns, holds the item, attacks, crouches and stands up again.
         static void Play(string hold)
         {
-            Player player = PlayerRig.Spawn();
-            Player.m_localPlayer = player;
+            Player player = Spawn();
             Console.WriteLine();
-            Console.WriteLine("Player spawned with " + string.Join(", ", player.transform.GetComponents<Component>().Select(c => c.GetType().Name)));
-            ItemDrop.ItemData item = PlayerRig.Hold(player, hold);
+            Console.WriteLine("Player spawned with " + string.Join(", ", player.transform.GetComponents<Component>()
+                .Where(c => c.GetType().Assembly == typeof(DualWeapons.Plugin).Assembly).Select(c => c.GetType().Name)));
+            ItemDrop.ItemData item = Hold(player, hold);
             Console.WriteLine("holding " + hold + " (" + item.m_shared.m_name + ", " + item.m_shared.m_itemType + ")");
-            // Long enough for the plug-in's four-times-a-second check to switch the swings.
-            Frames(20);
             var before = player.GetComponent<BeforeGrips>();
             var after = player.GetComponent<AfterGrips>();
             Console.WriteLine("thumb tip to its target: right " + before.RightThumb.ToString("0.0000") + " m -> " + after.RightThumb.ToString("0.0000") +
@@ -68,24 +111,15 @@ namespace ValheimHost
 
             foreach (bool secondary in new[] { false, false, false, true })
             {
-                player.m_lastHit = null;
-                player.StartAttack(secondary);
-                Attack attack = player.GetCurrentAttack();
+                Attack attack = Swing(player, secondary);
                 string clip = attack.PlayingClip != null ? attack.PlayingClip.name : "none";
-                Frames(60);
                 HitData.DamageTypes d = player.m_lastHit != null ? player.m_lastHit.m_damage : default(HitData.DamageTypes);
                 Console.WriteLine((secondary ? "heavy attack" : "attack") + " '" + attack.m_attackAnimation + "' plays clip '" + clip + "', dealt " +
                     (player.m_lastHit != null ? Damage(d, default(HitData.DamageTypes)).Replace(" (+0/level)", "") : "nothing"));
             }
 
-            Animator anim = player.GetComponentInChildren<Animator>();
-            if (anim.runtimeAnimatorController is AnimatorOverrideController over)
-            {
-                var pairs = new System.Collections.Generic.List<System.Collections.Generic.KeyValuePair<AnimationClip, AnimationClip>>();
-                over.GetOverrides(pairs);
-                foreach (var pair in pairs.Where(p => p.Value != null && p.Value != p.Key))
-                    Console.WriteLine("  " + pair.Key.name + " -> " + pair.Value.name + ": " + string.Join(", ", pair.Value.events.Select(e => e.functionName + "@" + e.time.ToString("0.00"))));
-            }
+            foreach (var pair in Overrides(player.GetComponentInChildren<Animator>()))
+                Console.WriteLine("  " + pair.Key.name + " -> " + pair.Value.name + ": " + Events(pair.Value));
             string captures = System.IO.Path.Combine(BepInEx.Paths.BepInExRootPath, "DualWeapons_capture");
             if (System.IO.Directory.Exists(captures))
                 foreach (string file in System.IO.Directory.GetFiles(captures).OrderBy(f => f))

@@ -24,7 +24,7 @@ namespace ValheimHost
         /// <summary>The items that plug-ins added to the game's item database.</summary>
         public static GameObject[] Registered() => Db.m_items.Where(i => i != null && !Items.ContainsKey(i.name)).ToArray();
 
-        /// <summary>The mod loader's part: plug-ins of the folder, each after what it depends on.</summary>
+        /// <summary>The mod loader's part: Jotunn first, then the plug-ins of the plug-in's assembly.</summary>
         public static void LoadPlugins(string bepInExRoot)
         {
             Paths.BepInExRootPath = Path.GetFullPath(bepInExRoot);
@@ -41,30 +41,29 @@ namespace ValheimHost
             Prefabs.SetActive(false);
             foreach (string s in new[] { "forge", "piece_workbench", "blackforge" })
                 Stations[s] = Prefab(s).AddComponent<CraftingStation>();
-            foreach (CraftingStation s in Stations.Values) s.m_name = "$piece_" + s.name;
 
             foreach (string m in ("AskHide BjornHide BlackMetal BoneFragments Bronze CharredBone DeerHide ElderBark FineWood FlametalNew Flint " +
                 "FreezeGland Guck HardAntler Iron LeatherScraps LinenThread LoxPelt MoltenCore Obsidian Ooze Root Ruby Silver SurtlingCore " +
-                "TrollHide WitheredBone WolfPelt Wood YmirRemains Copper Tin").Split(' '))
+                "TrollHide WitheredBone WolfPelt Wood YmirRemains").Split(' '))
                 Item(m, ItemDrop.ItemData.ItemType.Material);
             foreach (int n in new[] { 0, 1, 2, 3, 4, 6 })
                 Item("Upgrader" + n + "Weapon", ItemDrop.ItemData.ItemType.Material);
 
             BuildWeapons();
-            StartDatabase();
+            Db = StartDatabase();
         }
 
         /// <summary>A world loads: a new item database of the game's items and recipes starts.</summary>
-        public static void StartDatabase()
+        public static ObjectDB StartDatabase()
         {
-            if (Db != null) UnityEngine.Object.Destroy(Db.gameObject);
             var dbObject = new GameObject("_GameMain");
             // Inactive while the game fills in the database, as a scene's serialized data is there before Awake.
             dbObject.SetActive(false);
-            Db = dbObject.AddComponent<ObjectDB>();
-            Db.m_items = Items.Values.ToList();
-            Db.m_recipes = new List<Recipe>(Recipes);
+            ObjectDB db = dbObject.AddComponent<ObjectDB>();
+            db.m_items = Items.Values.ToList();
+            db.m_recipes = new List<Recipe>(Recipes);
             dbObject.SetActive(true);
+            return db;
         }
 
         static GameObject Item(string name, ItemDrop.ItemData.ItemType type)
@@ -187,7 +186,6 @@ namespace ValheimHost
             Recipe("MaceSilver", "forge", 3, ("Wood", 2, 0, false), ("Silver", 20, 10, false), ("Upgrader3Weapon", 2, 1, true));
             Recipe("MaceNeedle", "forge", 2, ("FineWood", 4, 0, false), ("BlackMetal", 20, 10, false), ("LinenThread", 5, 2, false));
             Recipe("MaceEldner", "blackforge", 2, ("FlametalNew", 20, 10, false), ("CharredBone", 10, 0, false), ("Upgrader6Weapon", 1, 1, true));
-            Recipe("SledgeIron", "forge", 2, ("Wood", 8, 0, false), ("Iron", 30, 15, false), ("YmirRemains", 4, 0, false));
         }
 
         /// <summary>What a weapon prefab of the game holds: a dropped model under 'attach' and a skinned in-hand model with its bones.</summary>

@@ -17,8 +17,7 @@ namespace VtolHost
             for (int i = 0; i + 1 < args.Length; i++)
                 if (args[i] == "--scene" && !Enum.TryParse(args[i + 1], out scene)) { Console.WriteLine("unknown scene " + args[i + 1]); return 1; }
 
-            v = Vehicle.Build();
-            Vehicle.LoadScene(scene, quicksave: scene != VTOLScenes.ReadyRoom);
+            Start(scene, quicksave: scene != VTOLScenes.ReadyRoom);
             bool added = v.ModAdded;
             Console.WriteLine("scene " + scene + ": DualWeapons " + (added ? "added to " + v.Root.name : "not added"));
             if (!added) return 0;
@@ -36,11 +35,19 @@ namespace VtolHost
             return 0;
         }
 
+        /// <summary>The game builds the player's vehicle, then the mod loader loads the mod and the scene loads.</summary>
+        public static Vehicle Start(VTOLScenes scene, bool quicksave, int rounds = 20)
+        {
+            v = Vehicle.Build(rounds);
+            Vehicle.LoadScene(scene, quicksave);
+            return v;
+        }
+
         static void Step(string what, Action action)
         {
-            action();
             Console.WriteLine();
             Console.WriteLine("> " + what);
+            action();
             Console.WriteLine("  selected " + (v.Wm.currentEquip != null ? v.Wm.currentEquip.shortName : "none") + ", master arm " + (v.Wm.isMasterArmed ? "on" : "off"));
             foreach (GameObject c in v.Copies())
             {
