@@ -14,23 +14,20 @@ namespace BepInEx
     {
         public string GUID { get; }
         public string Name { get; }
-        public Version Version { get; }
-        public BepInPlugin(string GUID, string Name, string Version) { this.GUID = GUID; this.Name = Name; this.Version = new Version(Version); }
+        public BepInPlugin(string GUID, string Name, string Version) { this.GUID = GUID; this.Name = Name; }
     }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public sealed class BepInDependency : Attribute
     {
-        public string DependencyGUID { get; }
-        public BepInDependency(string DependencyGUID) { this.DependencyGUID = DependencyGUID; }
+        public BepInDependency(string DependencyGUID) { }
     }
 
     public static class Paths
     {
-        static string _config;
         /// <summary>The loader's root folder; the host sets it.</summary>
-        public static string BepInExRootPath { get; set; } = Path.GetFullPath("BepInEx");
-        public static string ConfigPath { get { return _config ?? Path.Combine(BepInExRootPath, "config"); } set { _config = value; } }
+        public static string BepInExRootPath { get; set; }
+        public static string ConfigPath => Path.Combine(BepInExRootPath, "config");
     }
 
     public abstract class BaseUnityPlugin : MonoBehaviour

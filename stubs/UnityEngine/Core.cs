@@ -69,7 +69,7 @@ namespace UnityEngine
         }
     }
 
-    public enum FindObjectsSortMode { None, InstanceID }
+    public enum FindObjectsSortMode { None }
 
     public sealed class GameObject : Object
     {
@@ -89,7 +89,6 @@ namespace UnityEngine
         }
 
         public Transform transform => (Transform)Components[0];
-        public GameObject gameObject => this;
         public bool activeSelf => _active;
         public bool activeInHierarchy => _active && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
 
@@ -256,7 +255,7 @@ namespace UnityEngine
         public Quaternion localRotation = Quaternion.identity;
         public Vector3 localScale = Vector3.one;
 
-        public Transform parent { get { return _parent; } set { SetParent(value); } }
+        public Transform parent => _parent;
         public int childCount => Children.Count;
         public Transform GetChild(int i) => Children[i];
 

@@ -10,7 +10,7 @@ using UnityEngine.Rendering;
 namespace UnityEngine.Rendering
 {
     public enum IndexFormat { UInt16, UInt32 }
-    public enum ShadowCastingMode { Off, On, TwoSided, ShadowsOnly }
+    public enum ShadowCastingMode { Off, On }
 }
 
 namespace UnityEngine
@@ -33,14 +33,13 @@ namespace UnityEngine
 
         public Vector3[] vertices { get { return (Vector3[])_vertices.Clone(); } set { _vertices = (Vector3[])value.Clone(); } }
         public Vector3[] normals { get { return (Vector3[])_normals.Clone(); } set { _normals = (Vector3[])(value ?? new Vector3[0]).Clone(); } }
-        public Vector2[] uv { get { return (Vector2[])_uv.Clone(); } set { _uv = (Vector2[])(value ?? new Vector2[0]).Clone(); } }
+        public Vector2[] uv { set { _uv = (Vector2[])(value ?? new Vector2[0]).Clone(); } }
         public BoneWeight[] boneWeights { get { return (BoneWeight[])_boneWeights.Clone(); } set { _boneWeights = (BoneWeight[])value.Clone(); } }
         public Matrix4x4[] bindposes { get { return (Matrix4x4[])_bindposes.Clone(); } set { _bindposes = (Matrix4x4[])value.Clone(); } }
         public int vertexCount => _vertices.Length;
 
         public int[] triangles
         {
-            get { return (int[])_triangles.Clone(); }
             set
             {
                 if (value.Length % 3 != 0 || value.Any(i => i < 0 || i >= _vertices.Length))
@@ -129,7 +128,7 @@ namespace UnityEngine
         public bool IsKeywordEnabled(string keyword) => _keywords.Contains(keyword);
     }
 
-    public enum TextureFormat { RGBA32 = 4, DXT5 = 12 }
+    public enum TextureFormat { RGBA32 }
     public enum FilterMode { Point, Bilinear }
     public enum TextureWrapMode { Repeat, Clamp }
 
@@ -145,14 +144,11 @@ namespace UnityEngine
     public sealed class Texture2D : Texture
     {
         Color[] _pixels;
-        public TextureFormat format { get; private set; }
-        public bool isReadable { get; private set; } = true;
         readonly bool _mipChain;
 
         public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
         public Texture2D(int width, int height, TextureFormat format, bool mipChain)
         {
-            this.format = format;
             _mipChain = mipChain;
             Reinitialize(width, height);
         }
@@ -170,7 +166,7 @@ namespace UnityEngine
                 chain += w * h * bpp;
             }
             if (data.Length != size && data.Length != chain)
-                throw new UnityException("LoadRawTextureData: not enough data provided (will result in overread).");
+                throw new UnityException("LoadRawTextureData: " + data.Length + " bytes fit neither the texture's base level nor its mip chain");
             for (int i = 0; i < width * height; i++)
             {
                 int o = i * bpp;
@@ -185,12 +181,9 @@ namespace UnityEngine
             _pixels = (Color[])colors.Clone();
         }
 
-        public void Apply(bool updateMipmaps = true, bool makeNoLongerReadable = false)
-        {
-            if (makeNoLongerReadable) isReadable = false;
-        }
+        public void Apply(bool updateMipmaps = true, bool makeNoLongerReadable = false) { }
 
-        public void Compress(bool highQuality) { format = TextureFormat.DXT5; }
+        public void Compress(bool highQuality) { }
     }
 
     public static class ImageConversion
@@ -216,9 +209,7 @@ namespace UnityEngine
 
     public sealed class Sprite : Object
     {
-        public Texture2D texture { get; private set; }
-
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite { texture = texture };
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite();
     }
 
     public class Renderer : Component
@@ -246,20 +237,12 @@ namespace UnityEngine
 
     public sealed class SkinnedMeshRenderer : Renderer
     {
-        Mesh _mesh;
         public Transform[] bones = new Transform[0];
-        // The renderer keeps its own copy of the bounds of the mesh it was handed.
-        public Bounds localBounds;
-
-        public Mesh sharedMesh
-        {
-            get { return _mesh; }
-            set { _mesh = value; if (value != null) localBounds = value.bounds; }
-        }
+        public Mesh sharedMesh;
     }
 
-    public enum LightType { Spot, Directional, Point }
-    public enum LightShadows { None, Hard, Soft }
+    public enum LightType { Point }
+    public enum LightShadows { None }
 
     public sealed class Light : Behaviour
     {
@@ -314,10 +297,10 @@ namespace UnityEngine
     }
 
     public enum ParticleSystemStopBehavior { StopEmittingAndClear, StopEmitting }
-    public enum ParticleSystemSimulationSpace { Local, World, Custom }
-    public enum ParticleSystemScalingMode { Hierarchy, Local, Shape }
-    public enum ParticleSystemShapeType { Sphere = 0, Hemisphere = 2, Cone = 4, Box = 5 }
-    public enum ParticleSystemRenderMode { Billboard, Stretch, HorizontalBillboard, VerticalBillboard, Mesh }
+    public enum ParticleSystemSimulationSpace { World }
+    public enum ParticleSystemScalingMode { Hierarchy, Local }
+    public enum ParticleSystemShapeType { Sphere }
+    public enum ParticleSystemRenderMode { Stretch }
 
     public sealed class ParticleSystem : Component
     {
@@ -343,8 +326,8 @@ namespace UnityEngine
             public int maxParticles = 1000;
         }
 
-        public sealed class EmissionModule { public bool enabled = true; public MinMaxCurve rateOverTime = 10f; }
-        public sealed class ShapeModule { public bool enabled = true; public ParticleSystemShapeType shapeType = ParticleSystemShapeType.Cone; public float radius = 1f; }
+        public sealed class EmissionModule { public MinMaxCurve rateOverTime = 10f; }
+        public sealed class ShapeModule { public bool enabled = true; public ParticleSystemShapeType shapeType; public float radius = 1f; }
         public sealed class ColorOverLifetimeModule { public bool enabled; public Gradient color; }
         public sealed class SizeOverLifetimeModule { public bool enabled; public MinMaxCurve size = 1f; }
 
@@ -353,16 +336,13 @@ namespace UnityEngine
         public ShapeModule shape { get; private set; } = new ShapeModule();
         public ColorOverLifetimeModule colorOverLifetime { get; private set; } = new ColorOverLifetimeModule();
         public SizeOverLifetimeModule sizeOverLifetime { get; private set; } = new SizeOverLifetimeModule();
-        public bool isPlaying { get; private set; }
-
         internal override void Added()
         {
             if (GetComponent<ParticleSystemRenderer>() == null) gameObject.AddComponent<ParticleSystemRenderer>();
-            isPlaying = main.playOnAwake;
         }
 
-        public void Play() { isPlaying = true; }
-        public void Stop(bool withChildren = true, ParticleSystemStopBehavior stopBehavior = ParticleSystemStopBehavior.StopEmitting) { isPlaying = false; }
+        public void Play() { }
+        public void Stop(bool withChildren = true, ParticleSystemStopBehavior stopBehavior = ParticleSystemStopBehavior.StopEmitting) { }
     }
 
     public sealed class ParticleSystemRenderer : Renderer

@@ -11,8 +11,8 @@ using UnityEngine;
 [Serializable]
 public class Attack
 {
-    public enum AttackType { Horizontal, Vertical, Projectile, None, Area, TriggerProjectile }
-    public enum HitPointType { Closest, Average, First }
+    public enum AttackType { Horizontal, Area }
+    public enum HitPointType { Average }
 
     public AttackType m_attackType;
     public string m_attackAnimation = "";
@@ -83,16 +83,14 @@ public class Attack
     void Hit()
     {
         m_character.m_lastHit = new HitData { m_damage = m_weapon.GetDamage() * m_damageMultiplier };
-        m_character.m_hits.Add(m_character.m_lastHit);
     }
 }
 
 public class Character : MonoBehaviour
 {
     protected bool m_crouchToggled;
-    /// <summary>The hits this character's attacks dealt, the last one first in m_lastHit.</summary>
+    /// <summary>The last hit this character's attacks dealt.</summary>
     public HitData m_lastHit;
-    public readonly List<HitData> m_hits = new List<HitData>();
 
     protected virtual void Awake() { }
     public bool IsCrouching() => m_crouchToggled;
@@ -122,13 +120,9 @@ public class Humanoid : Character
         switch (item.m_shared.m_itemType)
         {
             case ItemDrop.ItemData.ItemType.TwoHandedWeapon:
-            case ItemDrop.ItemData.ItemType.Tool:
                 m_rightItem = item; m_leftItem = null; break;
             case ItemDrop.ItemData.ItemType.TwoHandedWeaponLeft:
-            case ItemDrop.ItemData.ItemType.Bow:
                 m_leftItem = item; m_rightItem = null; break;
-            case ItemDrop.ItemData.ItemType.Shield:
-                m_leftItem = item; break;
             default:
                 m_rightItem = item; break;
         }
@@ -194,7 +188,7 @@ public class VisEquipment : MonoBehaviour
     public void SetRightItem(string name) { m_currentRightItemHash = Hash(name); m_rightItemInstance = Attach(m_rightItemInstance, name); }
     public void SetLeftItem(string name) { m_currentLeftItemHash = Hash(name); m_leftItemInstance = Attach(m_leftItemInstance, name); }
 
-    static int Hash(string name) => string.IsNullOrEmpty(name) ? 0 : name.GetStableHashCode();
+    static int Hash(string name) => string.IsNullOrEmpty(name) ? 0 : NameHash.Of(name);
 
     // The item's skinned in-hand model goes onto the character, its bones mapped to the
     // character's bones of the same names.

@@ -7,21 +7,16 @@ using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using UnityEngine;
 
-public static class StringExtensionMethods
+// The stand-in's own name hash, shared by the item database and the equipment.
+internal static class NameHash
 {
-    // The name hash the game's equipment code and item database share.
-    public static int GetStableHashCode(this string str)
+    internal static int Of(string name)
     {
         unchecked
         {
-            int h1 = 5381, h2 = h1;
-            for (int i = 0; i < str.Length && str[i] != '\0'; i += 2)
-            {
-                h1 = ((h1 << 5) + h1) ^ str[i];
-                if (i == str.Length - 1 || str[i + 1] == '\0') break;
-                h2 = ((h2 << 5) + h2) ^ str[i + 1];
-            }
-            return h1 + h2 * 1566083941;
+            int h = 17;
+            foreach (char c in name) h = h * 31 + c;
+            return h;
         }
     }
 }
@@ -31,14 +26,14 @@ public class HitData
     [Serializable]
     public struct DamageTypes
     {
-        public float m_damage, m_blunt, m_slash, m_pierce, m_chop, m_pickaxe, m_fire, m_frost, m_lightning, m_poison, m_spirit;
+        public float m_blunt, m_slash, m_pierce, m_chop, m_pickaxe, m_fire, m_frost, m_lightning, m_poison, m_spirit;
 
         public static DamageTypes operator +(DamageTypes a, DamageTypes b) => a.Combine(b, 1f);
         public static DamageTypes operator *(DamageTypes a, float f) => new DamageTypes().Combine(a, f);
 
         DamageTypes Combine(DamageTypes b, float f) => new DamageTypes
         {
-            m_damage = m_damage + b.m_damage * f, m_blunt = m_blunt + b.m_blunt * f, m_slash = m_slash + b.m_slash * f,
+            m_blunt = m_blunt + b.m_blunt * f, m_slash = m_slash + b.m_slash * f,
             m_pierce = m_pierce + b.m_pierce * f, m_chop = m_chop + b.m_chop * f, m_pickaxe = m_pickaxe + b.m_pickaxe * f,
             m_fire = m_fire + b.m_fire * f, m_frost = m_frost + b.m_frost * f, m_lightning = m_lightning + b.m_lightning * f,
             m_poison = m_poison + b.m_poison * f, m_spirit = m_spirit + b.m_spirit * f
@@ -51,11 +46,11 @@ public class HitData
 
 public static class Skills
 {
-    public enum SkillType { None = 0, Swords = 1, Knives = 2, Clubs = 3, Polearms = 4, Spears = 5, Blocking = 6, Axes = 7, Bows = 8, Unarmed = 11, Pickaxes = 12, WoodCutting = 13 }
+    public enum SkillType { None, Swords, Knives, Clubs, Axes, Unarmed, Pickaxes }
 }
 
 [Flags]
-public enum DestructibleType { None = 0, Default = 1, Tree = 2, Character = 4, Everything = 7 }
+public enum DestructibleType { None = 0, Default = 1, Tree = 2 }
 
 public class StatusEffect : ScriptableObject
 {
@@ -68,7 +63,6 @@ public class EffectList
     public class EffectData
     {
         public GameObject m_prefab;
-        public bool m_enabled = true;
         public int m_variant = -1;
     }
 
@@ -80,7 +74,7 @@ public class ItemDrop : MonoBehaviour
     [Serializable]
     public class ItemData
     {
-        public enum ItemType { None = 0, Material = 1, Consumable = 2, OneHandedWeapon = 3, Bow = 4, Shield = 5, Helmet = 6, Chest = 7, Ammo = 9, Customization = 10, Legs = 11, Hands = 12, Trophy = 13, TwoHandedWeapon = 14, Torch = 15, Misc = 16, Shoulder = 17, Utility = 18, Tool = 19, TwoHandedWeaponLeft = 22 }
+        public enum ItemType { Material, OneHandedWeapon, TwoHandedWeapon, TwoHandedWeaponLeft }
 
         [Serializable]
         public class SharedData
@@ -129,14 +123,11 @@ public class Piece : MonoBehaviour
 
 public class CraftingStation : MonoBehaviour
 {
-    public string m_name = "";
 }
 
 public class Recipe : ScriptableObject
 {
     public ItemDrop m_item;
-    public int m_amount = 1;
-    public bool m_enabled = true;
     public CraftingStation m_craftingStation;
     public int m_minStationLevel = 1;
     public Piece.Requirement[] m_resources = new Piece.Requirement[0];
@@ -170,12 +161,12 @@ public class ObjectDB : MonoBehaviour
         foreach (GameObject item in m_items)
         {
             if (item == null) continue;
-            _byHash[item.name.GetStableHashCode()] = item;
+            _byHash[NameHash.Of(item.name)] = item;
             ItemDrop drop = item.GetComponent<ItemDrop>();
             if (drop != null) drop.m_itemData.m_dropPrefab = item;
         }
     }
 
-    public GameObject GetItemPrefab(string name) => GetItemPrefab(name.GetStableHashCode());
+    public GameObject GetItemPrefab(string name) => GetItemPrefab(NameHash.Of(name));
     public GameObject GetItemPrefab(int hash) => _byHash.TryGetValue(hash, out GameObject go) ? go : null;
 }
