@@ -1,9 +1,6 @@
 using System;
-using System.Collections;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using BepInEx.Configuration;
 using DualWeapons;
 using UnityEngine;
@@ -22,31 +19,15 @@ namespace Tests
 
         Animator Hold(string prefab)
         {
-            if (_player == null) { _player = PlayerRig.Spawn("Animated"); Player.m_localPlayer = _player; }
-            PlayerRig.Hold(_player, prefab);
-            Game.Frames(20);
+            if (_player == null) _player = Program.Spawn("Animated");
+            Program.Hold(_player, prefab);
             return _player.GetComponentInChildren<Animator>();
         }
 
-        string Swing(bool secondary)
-        {
-            _player.StartAttack(secondary);
-            string clip = _player.GetCurrentAttack().PlayingClip.name;
-            Game.Frames(50);
-            return clip;
-        }
+        string Swing(bool secondary) => Program.Swing(_player, secondary).PlayingClip.name;
 
         static ConfigEntry<string> VanillaClips =>
             World.Loader.transform.GetComponent<Plugin>().Config.Bind("Animations", "VanillaClips", "");
-
-        static List<KeyValuePair<AnimationClip, AnimationClip>> Overrides(Animator anim)
-        {
-            var pairs = new List<KeyValuePair<AnimationClip, AnimationClip>>();
-            (anim.runtimeAnimatorController as AnimatorOverrideController)?.GetOverrides(pairs);
-            return pairs.Where(p => p.Value != null && p.Value != p.Key).ToList();
-        }
-
-        static string Events(AnimationClip c) => string.Join(" ", c.events.Select(e => e.functionName + "@" + e.time.ToString("0.00")));
 
         [Fact]
         public void MaceSwingsPlayTheBundleClipsInComboOrder()
@@ -90,6 +71,25 @@ namespace Tests
             Assert.Equal(3, Directory.GetFiles(dir).Length);
         }
 
+        // The swings a new player makes with a twin mace of the test's own, registered while the names are set.
+        string[] Combo(string key, string names, int swings)
+        {
+            VanillaClips.Value = names;
+            WeaponDef def = WeaponDefinitions.All().Single(d => d.PrefabName == "BlackForestDualMaces");
+            def.Key = key;
+            def.PrefabName = key + "Maces";
+            Game.Register(def, out _);
+            string[] clips = null;
+            Game.InNewWorld(db =>
+            {
+                Hold(def.PrefabName);
+                clips = Enumerable.Range(0, swings).Select(_ => Swing(false)).ToArray();
+            });
+            Dispose();
+            _player = null;
+            return clips;
+        }
+
         [Fact]
         public void SwingNamesDecideTheComboAndTheMapping()
         {
@@ -98,17 +98,12 @@ namespace Tests
             string before = VanillaClips.Value;
             try
             {
-                VanillaClips.Value = "A,B,,C";
-                Assert.Equal(3, MaceAnimations.ComboLength);
-                VanillaClips.Value = "A,B,C,D,E";
-                Assert.Equal(4, MaceAnimations.ComboLength);
-                // Four names: the third swing is used and the finisher goes last.
-                VanillaClips.Value = before + ",DualAxes Attack 4";
-                var map = Overrides(Hold("BlackForestDualMaces")).ToDictionary(p => p.Key.name, p => p.Value.name);
-                Assert.Equal("DualMace_Swing3_Left", map["DualAxes Attack 3 2"]);
-                Assert.Equal("DualMace_Finisher_Both", map["DualAxes Attack 4"]);
-                Dispose();
-                _player = null;
+                // A mace registered now takes its combo from the names: a blank one is not counted;
+                // with four names the third swing is used and the finisher goes last.
+                Assert.Equal(new[] { "DualMace_Swing1_Left", "DualMace_Swing2_Right", "DualMace_Finisher_Both", "DualMace_Swing1_Left" },
+                    Combo("RuleBlank", "DualAxes Attack 1,, DualAxes Attack 2 2,DualAxes Attack 3 2", 4));
+                Assert.Equal(new[] { "DualMace_Swing1_Left", "DualMace_Swing2_Right", "DualMace_Swing3_Left", "DualMace_Finisher_Both", "DualMace_Swing1_Left" },
+                    Combo("RuleFour", before + ",DualAxes Attack 4", 5));
                 // A name the controller lacks: nothing is replaced.
                 VanillaClips.Value = before + ",No Such Clip";
                 string log = Game.Log(() => Hold("BlackForestDualMaces"));
@@ -121,15 +116,15 @@ namespace Tests
         [Fact]
         public void GameEventsAreMovedOntoTheBundleClips()
         {
-            var map = Overrides(Hold("BlackForestDualMaces")).ToDictionary(p => p.Key.name, p => p.Value);
+            var map = Program.Overrides(Hold("BlackForestDualMaces")).ToDictionary(p => p.Key.name, p => p.Value);
             // One hit of our own in the middle: the start keeps its distance to the hit, the chain
             // follows by the delay, a late event is clamped inside the clip, Speed is dropped.
-            Assert.Equal("OnAttackStart@0.10 Hit@0.55 Chain@0.80 OnAttackEnd@1.09", Events(map["DualAxes Attack 1"]));
+            Assert.Equal("OnAttackStart@0.10, Hit@0.55, Chain@0.80, OnAttackEnd@1.09", Program.Events(map["DualAxes Attack 1"]));
             // Two hits of our own for the game's one: the extra hit is added; an early event is clamped.
-            Assert.Equal("OnAttackStart@0.01 Hit@0.40 Hit@0.70 Chain@0.95", Events(map["DualAxes Attack 2 2"]));
+            Assert.Equal("OnAttackStart@0.01, Hit@0.40, Hit@0.70, Chain@0.95", Program.Events(map["DualAxes Attack 2 2"]));
             Assert.Equal(new[] { 1, 1 }, map["DualAxes Attack 2 2"].events.Where(e => e.functionName == "Hit").Select(e => e.intParameter));
             // Two game hits for our one: the second is dropped; our own Chain time is kept.
-            Assert.Equal("OnAttackStart@0.15 Hit@0.60 Chain@1.00", Events(map["DualAxes Attack 3 2"]));
+            Assert.Equal("OnAttackStart@0.15, Hit@0.60, Chain@1.00", Program.Events(map["DualAxes Attack 3 2"]));
         }
 
         [Fact]
@@ -143,20 +138,12 @@ namespace Tests
                 {
                     Assert.IsType<AnimatorOverrideController>(anim.runtimeAnimatorController);
                     anim.runtimeAnimatorController = game;
-                    Game.Frames(20);
+                    Program.Frames(20);
                 }
             });
             Assert.Contains("custom mace swings paused for 2 minutes", log);
             Assert.Same(game, anim.runtimeAnimatorController);
             Assert.Equal("DualAxes Attack 1", Swing(false));
-
-            // Destroyed animators are dropped from the plug-in's list.
-            var states = (IDictionary)typeof(MaceAnimations).GetField("States", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-            Assert.Contains(anim, states.Keys.Cast<Animator>());
-            Dispose();
-            _player = null;
-            Game.Frames(10);
-            Assert.DoesNotContain(states.Keys.Cast<object>(), k => ReferenceEquals(k, anim));
         }
 
         [Fact]

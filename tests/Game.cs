@@ -1,6 +1,8 @@
 using System;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
+using System.Text;
 using BepInEx.Configuration;
 using DualWeapons;
 using Jotunn.Managers;
@@ -9,7 +11,7 @@ using ValheimHost;
 
 namespace Tests
 {
-    // The plug-in started once for all tests, the way the host example starts it, with
+    // The plug-in started once for all tests by the host example's own start, with
     // ShowWeaponSettings on in the config file before start.
     internal static class Game
     {
@@ -24,15 +26,14 @@ namespace Tests
             // An install of an older version: its default swing list is migrated at start.
             File.WriteAllText(ConfigPath, "[Debug]\nShowWeaponSettings = true\n\n[Animations]\n" +
                 "VanillaClips = DualAxes Attack 1,DualAxes Attack 2 2,DualAxes Attack 3 2,DualAxes Attack 4\n");
-            World.LoadPlugins(Root);
-            World.StartGame();
-            Engine.Frame(1f / 30f);
+            Program.Start(Root);
         }
 
         internal static ItemDrop.ItemData.SharedData Shared(string prefab) =>
             World.Db.GetItemPrefab(prefab).GetComponent<ItemDrop>().m_itemData.m_shared;
 
-        internal static Recipe Recipe(string prefab) => World.Db.m_recipes.First(r => r.m_item != null && r.m_item.name == prefab);
+        internal static Recipe Recipe(string prefab, ObjectDB db = null) =>
+            (db ?? World.Db).m_recipes.First(r => r.m_item != null && r.m_item.name == prefab);
 
         /// <summary>Registers a weapon of the test's own, bound to a config file of its own.</summary>
         internal static ItemDrop.ItemData.SharedData Register(WeaponDef def, out ConfigFile cfg) =>
@@ -47,7 +48,17 @@ namespace Tests
             return PrefabManager.Cache.GetPrefab<GameObject>(def.PrefabName);
         }
 
-        internal static void Frames(int n) { for (int i = 0; i < n; i++) Engine.Frame(1f / 30f); }
+        /// <summary>A world loads anew with the items registered since (the host's start of the item database); the shared one is put back after.</summary>
+        internal static void InNewWorld(Action<ObjectDB> action)
+        {
+            ObjectDB db = World.StartDatabase();
+            try { action(db); }
+            finally
+            {
+                ObjectDB.instance = World.Db;
+                UnityEngine.Object.Destroy(db.gameObject);
+            }
+        }
 
         /// <summary>Runs frames until the condition holds or the seconds run out.</summary>
         internal static bool RunUntil(Func<bool> done, float seconds)
@@ -62,14 +73,22 @@ namespace Tests
             return true;
         }
 
-        /// <summary>The host example run in a folder of its own (a copy of the test build), with the files given next to the plug-in.</summary>
+        /// <summary>
+        /// The host example run in a new folder of its own (a copy of the test build, no BepInEx
+        /// folder yet), with the files given next to the plug-in; a name ending in .gz is gzipped.
+        /// </summary>
         internal static string RunHost(string args, params (string name, string text)[] files)
         {
             string from = Path.GetDirectoryName(typeof(World).Assembly.Location);
             string dir = Path.Combine(Path.GetTempPath(), "dw-host-" + Path.GetRandomFileName());
             Directory.CreateDirectory(dir);
             foreach (string f in Directory.GetFiles(from)) File.Copy(f, Path.Combine(dir, Path.GetFileName(f)));
-            foreach (var (name, text) in files) File.WriteAllText(Path.Combine(dir, name), text);
+            foreach (var (name, text) in files)
+            {
+                using Stream file = File.Create(Path.Combine(dir, name));
+                using Stream to = name.EndsWith(".gz") ? new GZipStream(file, CompressionMode.Compress) : file;
+                to.Write(Encoding.UTF8.GetBytes(text));
+            }
             var run = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("dotnet", "ValheimHost.dll " + args)
                 { WorkingDirectory = dir, RedirectStandardOutput = true, UseShellExecute = false });
             string output = run.StandardOutput.ReadToEnd();

@@ -1,7 +1,5 @@
 using System.IO;
-using System.IO.Compression;
 using System.Linq;
-using System.Text;
 using DualWeapons;
 using Jotunn.Configs;
 using UnityEngine;
@@ -17,7 +15,19 @@ namespace Tests
         static GameObject Prefab(string name) => World.Db.GetItemPrefab(name);
 
         [Fact]
-        public void WeaponModelIsBuiltFromItsFile()
+        public void WeaponModelIsBuiltFromItsFileNextToThePlugin()
+        {
+            // A quad of one's own, gzipped, and a pentagon, plain, in place of two shipped models.
+            string output = Game.RunHost("", ("FetidMyra.obj.gz", "v 0 0 0\nv 0.1 0 0\nv 0.1 1 0\nv 0 1 0\nf 1 2 3 4\n"),
+                ("Floamolar.obj", "v 0 0 0\nv 0.1 0 0\nv 0.15 0.5 0\nv 0.1 1 0\nv 0 1 0\nf 1 2 3 4 5\n"));
+            Assert.Contains("dropped/holstered mesh SwampDualAxes_axe: 4 vertices", output);
+            Assert.Contains("in-hand mesh SwampDualAxes_hands: 8 vertices, 8 weighted on a hand bone", output);
+            Assert.Contains("dropped/holstered mesh SwampDualMaces_holster0: 5 vertices", output);
+            Assert.Contains("dropped/holstered mesh PlainsDualAxes_axe: 3 vertices", output);
+        }
+
+        [Fact]
+        public void ModelIsLaidAlongTheBaseMeshAndMirroredOntoTheHands()
         {
             GameObject item = Prefab("SwampDualMaces");
             // Dropped and holstered: the placeholder's triangle, laid along the base mesh's long axis.
@@ -57,25 +67,6 @@ namespace Tests
             Assert.Equal(length * 2f, dropped.bounds.size.z, 3);
             Assert.Same(hand, item.GetComponentInChildren<SkinnedMeshRenderer>(true).sharedMesh);
             Assert.Equal(handLength * 2f, Vector3.Distance(hand.vertices[0], hand.vertices[1]), 4);
-        }
-
-        [Fact]
-        public void GzippedModelNextToThePluginIsUsed()
-        {
-            string dir = Path.GetDirectoryName(typeof(Plugin).Assembly.Location);
-            string file = Path.Combine(dir, "RuleGz.obj.gz");
-            using (var gz = new GZipStream(File.Create(file), CompressionMode.Compress))
-            {
-                byte[] obj = Encoding.ASCII.GetBytes("v 0 0 0\nv 0.1 0 0\nv 0.1 1 0\nv 0 1 0\nf 1 2 3 4\n");
-                gz.Write(obj, 0, obj.Length);
-            }
-            try
-            {
-                var def = new WeaponDef { Key = "RuleGz", PrefabName = "RuleGzTwins", DisplayName = "RuleGz", ModelFile = "RuleGz.obj", Requirements = new[] { new RequirementConfig("Wood", 1) } };
-                GameObject item = Game.Register(def, out _, out _);
-                Assert.Equal(4, item.transform.Find("attach").GetComponent<MeshFilter>().sharedMesh.vertexCount);
-            }
-            finally { File.Delete(file); }
         }
 
         [Fact]

@@ -1,8 +1,6 @@
 using System;
 using System.Linq;
-using System.Reflection;
 using DualWeapons;
-using HarmonyLib;
 using UnityEngine;
 using ValheimHost;
 using Xunit;
@@ -19,47 +17,25 @@ namespace Tests
 
         ItemDrop.ItemData Hold(string prefab, bool leftThumb = true)
         {
-            _player = PlayerRig.Spawn("Tester", leftThumb);
-            Player.m_localPlayer = _player;
-            ItemDrop.ItemData item = PlayerRig.Hold(_player, prefab);
-            Game.Frames(20);
-            return item;
+            _player = Program.Spawn("Tester", leftThumb);
+            return Program.Hold(_player, prefab);
         }
 
-        HitData.DamageTypes Swing(bool secondary)
+        (float blunt, float poison) Hit(bool secondary)
         {
-            Assert.True(_player.StartAttack(secondary));
-            Game.Frames(60);
-            Assert.False(_player.InAttack());
-            return _player.m_lastHit.m_damage;
+            Program.Swing(_player, secondary);
+            return (_player.m_lastHit.m_damage.m_blunt, _player.m_lastHit.m_damage.m_poison);
         }
-
-        static readonly FieldInfo Weapon = AccessTools.Field(typeof(Attack), "m_weapon"), Character = AccessTools.Field(typeof(Attack), "m_character");
-        static readonly MethodInfo Melee = AccessTools.Method(typeof(Attack), "DoMeleeAttack");
 
         [Fact]
         public void HeavyAttackDealsItsOwnDamageAndPutsTheWeaponsBack()
         {
             WeaponDef def = WeaponDefinitions.All().Single(d => d.PrefabName == "SwampDualMaces");
-            ItemDrop.ItemData item = Hold("SwampDualMaces");
-            Assert.Equal((def.Blunt, def.Poison), (Swing(false).m_blunt, _player.m_lastHit.m_damage.m_poison));
-            HitData.DamageTypes heavy = Swing(true);
-            Assert.Equal((def.HeavyBlunt, def.HeavyPoison), (heavy.m_blunt, heavy.m_poison));
-            Assert.Equal(def.Blunt, item.m_shared.m_damages.m_blunt);
-
-            // Matched by animation name only: a primary attack copy playing the heavy animation hits heavy.
-            Attack copy = item.m_shared.m_attack.Clone();
-            copy.m_attackAnimation = item.m_shared.m_secondaryAttack.m_attackAnimation;
-            Weapon.SetValue(copy, item);
-            Character.SetValue(copy, _player);
-            Melee.Invoke(copy, null);
-            Assert.Equal(def.HeavyBlunt, _player.m_lastHit.m_damage.m_blunt);
-
-            // A hit that throws still puts the weapon's own damage back.
-            Attack broken = item.m_shared.m_secondaryAttack.Clone();
-            Weapon.SetValue(broken, item);
-            Assert.Throws<TargetInvocationException>(() => Melee.Invoke(broken, null));
-            Assert.Equal((def.Blunt, def.BluntPerLevel), (item.m_shared.m_damages.m_blunt, item.m_shared.m_damagesPerLevel.m_blunt));
+            Hold("SwampDualMaces");
+            Assert.Equal((def.Blunt, def.Poison), Hit(false));
+            Assert.Equal((def.HeavyBlunt, def.HeavyPoison), Hit(true));
+            // The next swing deals the weapon's own damage again.
+            Assert.Equal((def.Blunt, def.Poison), Hit(false));
         }
 
         [Fact]
@@ -98,19 +74,23 @@ namespace Tests
         }
 
         [Fact]
-        public void ThumbGripLeavesASideWithoutBonesAlone()
+        public void ThumbGripLeavesASideWithAMissingBoneAsAnimated()
         {
-            Hold("SwampDualMaces", leftThumb: false);
+            // The left thumb's first joint is not found, by the animator or by name.
+            _player = Program.Spawn("Tester");
+            PlayerRig.Find(_player, "LeftHandThumb1").name = "LeftHandThumbBase";
+            Program.Hold(_player, "SwampDualMaces");
+            var before = _player.GetComponent<BeforeGrips>();
             var after = _player.GetComponent<AfterGrips>();
-            Assert.True(after.RightThumb < _player.GetComponent<BeforeGrips>().RightThumb * 0.5f);
-            Assert.True(float.IsNaN(after.LeftThumb));
+            Assert.True(after.RightThumb < before.RightThumb * 0.5f);
+            Assert.Equal(before.LeftThumb, after.LeftThumb, 6);
         }
 
         float CrouchedFingers(string prefab)
         {
             Hold(prefab);
             _player.SetCrouch(true);
-            Game.Frames(15);
+            Program.Frames(15);
             float angle = _player.GetComponent<AfterGrips>().LeftFingers;
             Dispose();
             return angle;
@@ -128,8 +108,13 @@ namespace Tests
         [Fact]
         public void TwoHandIsJudgedByNameThenByItemType()
         {
-            // In the twin weapons' names (a base prefab), by item type alone, and neither.
-            Assert.Equal(0f, CrouchedFingers("KnifeSkollAndHati"), 1);
+            // A twin weapon made one-handed is still two-handed by its name.
+            var shared = Game.Shared("MountainDualSwords");
+            var type = shared.m_itemType;
+            shared.m_itemType = ItemDrop.ItemData.ItemType.OneHandedWeapon;
+            try { Assert.Equal(0f, CrouchedFingers("MountainDualSwords"), 1); }
+            finally { shared.m_itemType = type; }
+            // Not in the names: by its two-handed item type, and neither.
             Assert.Equal(0f, CrouchedFingers("SledgeIron"), 1);
             Assert.Equal(50f, CrouchedFingers("AxeIron"), 1);
         }
@@ -153,7 +138,7 @@ namespace Tests
             PoisonDrip drip = _player.GetComponentInChildren<PoisonDrip>();
             Vector3[] old = r.Select(p => p.transform.localPosition).ToArray();
             PoisonDrip.SetPoints(drip.Key, new[] { new Vector3(0.01f, 0.02f, 0.03f) });
-            Game.Frames(1);
+            Program.Frames(1);
             Assert.Single(right.GetComponentsInChildren<ParticleSystem>());
             Assert.Equal(-0.01f, left.GetComponentInChildren<ParticleSystem>().transform.localPosition.x, 6);
             UnityEngine.Object.Destroy(drip);

@@ -1,4 +1,3 @@
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using DualWeapons;
@@ -15,15 +14,9 @@ namespace Tests
         public void LoadWritesTheConfigFileWithItsSections()
         {
             // A new install, started by the host example itself: the general sections only.
-            string dir = Path.Combine(Path.GetTempPath(), "dw-host-" + Path.GetRandomFileName());
-            Directory.CreateDirectory(dir);
-            var run = Process.Start(new ProcessStartInfo("dotnet", "\"" + typeof(World).Assembly.Location + "\"")
-                { WorkingDirectory = dir, RedirectStandardOutput = true, UseShellExecute = false });
-            string output = run.StandardOutput.ReadToEnd();
-            run.WaitForExit();
-            Assert.Equal(0, run.ExitCode);
+            string output = Game.RunHost("");
             Assert.Contains("DualWeapons 1.4.0 loaded", output);
-            string fresh = File.ReadAllText(Path.Combine(dir, "BepInEx", "config", Plugin.Guid + ".cfg"));
+            string fresh = File.ReadAllText(output.Split('\n').Single(l => l.StartsWith("Config file: ")).Substring("Config file: ".Length).Trim());
             foreach (string section in new[] { "[Debug]", "[Animations]", "[Capture]", "[General]" }) Assert.Contains(section, fresh);
             Assert.DoesNotContain("[FetidMyra]", fresh);
 

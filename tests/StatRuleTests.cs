@@ -3,7 +3,6 @@ using System.Linq;
 using BepInEx.Configuration;
 using DualWeapons;
 using Jotunn.Configs;
-using ValheimHost;
 using Xunit;
 
 namespace Tests
@@ -54,15 +53,17 @@ namespace Tests
             Game.Register(keep, out _);
             string log = Game.Log(() => Game.Register(missing, out _));
             Assert.Contains("RuleMissing: could not read the recipe of NoSuchSword", log);
-            World.StartDatabase();
 
-            Recipe c = Game.Recipe("RuleCopyTwins"), k = Game.Recipe("RuleKeepTwins"), m = Game.Recipe("RuleMissingTwins");
-            Assert.Equal(("forge", 2), (c.m_craftingStation.name, c.m_minStationLevel));
-            Assert.Equal(new[] { "Wood", "Iron", "LeatherScraps", "Upgrader2Weapon" }, c.m_resources.Select(q => q.m_resItem.name));
-            Assert.Equal(("forge", 2), (k.m_craftingStation.name, k.m_minStationLevel));
-            Assert.Equal(new[] { "Wood 3 1" }, k.m_resources.Select(q => q.m_resItem.name + " " + q.m_amount + " " + q.m_amountPerLevel));
-            Assert.Equal(("piece_workbench", 4), (m.m_craftingStation.name, m.m_minStationLevel));
-            Assert.Equal(new[] { "Wood" }, m.m_resources.Select(q => q.m_resItem.name));
+            Game.InNewWorld(db =>
+            {
+                Recipe c = Game.Recipe("RuleCopyTwins", db), k = Game.Recipe("RuleKeepTwins", db), m = Game.Recipe("RuleMissingTwins", db);
+                Assert.Equal(("forge", 2), (c.m_craftingStation.name, c.m_minStationLevel));
+                Assert.Equal(new[] { "Wood", "Iron", "LeatherScraps", "Upgrader2Weapon" }, c.m_resources.Select(q => q.m_resItem.name));
+                Assert.Equal(("forge", 2), (k.m_craftingStation.name, k.m_minStationLevel));
+                Assert.Equal(new[] { "Wood 3 1" }, k.m_resources.Select(q => q.m_resItem.name + " " + q.m_amount + " " + q.m_amountPerLevel));
+                Assert.Equal(("piece_workbench", 4), (m.m_craftingStation.name, m.m_minStationLevel));
+                Assert.Equal(new[] { "Wood" }, m.m_resources.Select(q => q.m_resItem.name));
+            });
         }
 
         [Fact]

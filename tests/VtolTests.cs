@@ -1,6 +1,7 @@
 extern alias vtol;
 using UnityEngine;
 using Xunit;
+using Program = vtol::VtolHost.Program;
 using Vehicle = vtol::VtolHost.Vehicle;
 using VTOLScenes = vtol::VTOLScenes;
 
@@ -8,10 +9,10 @@ namespace Tests
 {
     public class VtolTests
     {
+        // The host example's start, then master arm on as its first step.
         static Vehicle Fly(VTOLScenes scene = VTOLScenes.Akutan, bool quicksave = true, int rounds = 20)
         {
-            Vehicle v = Vehicle.Build(rounds);
-            Vehicle.LoadScene(scene, quicksave);
+            Vehicle v = Program.Start(scene, quicksave, rounds);
             v.Wm.isMasterArmed = true;
             return v;
         }
@@ -52,15 +53,23 @@ namespace Tests
         public void ChangesOntoTheGunSkipAtMostThreeTimesInARow()
         {
             Vehicle v = Fly();
+            int changes = 0;
+            v.Wm.OnWeaponChanged.AddListener(() => changes++);
+            // The gun the only weapon left: the change and three skips, then it stays on the gun.
             v.Wm.equips[1] = null;
             v.Wm.CycleActiveWeapons(false);
+            Assert.Equal(4, changes);
             Assert.Same(v.Gun, v.Wm.currentEquip);
             Assert.False(v.SecondSight.gameObject.activeSelf);
-            // Another weapon selected later shows the second sight again.
+            // Another weapon selected later shows the second sight again and starts the count anew.
             v.Wm.equips[1] = v.Missile;
             v.Wm.CycleActiveWeapons(false);
             Assert.Same(v.Missile, v.Wm.currentEquip);
             Assert.True(v.SecondSight.gameObject.activeSelf);
+            v.Wm.equips[1] = null;
+            changes = 0;
+            v.Wm.CycleActiveWeapons(false);
+            Assert.Equal(4, changes);
         }
 
         [Fact]
