@@ -15,10 +15,10 @@ namespace Tests
 
         public void Dispose() { if (_player != null) UnityEngine.Object.Destroy(_player.gameObject); }
 
-        ItemDrop.ItemData Hold(string prefab, bool leftThumb = true)
+        void Hold(string prefab)
         {
-            _player = Program.Spawn("Tester", leftThumb);
-            return Program.Hold(_player, prefab);
+            _player = Program.Spawn("Tester");
+            Program.Hold(_player, prefab);
         }
 
         (float blunt, float poison) Hit(bool secondary)

@@ -12,7 +12,7 @@ namespace ValheimHost
     {
         public static readonly string[] Fingers = { "Thumb", "Index", "Middle", "Ring", "Pinky" };
 
-        public static Player Spawn(string name = "Player", bool leftThumb = true)
+        public static Player Spawn(string name = "Player")
         {
             var go = new GameObject(name);
             go.SetActive(false);
@@ -39,7 +39,6 @@ namespace ValheimHost
                 bones[side == "Left" ? HumanBodyBones.LeftHand : HumanBodyBones.RightHand] = hand.name;
                 for (int f = 0; f < Fingers.Length; f++)
                 {
-                    if (f == 0 && side == "Left" && !leftThumb) continue;
                     Transform parent = hand;
                     // The thumb sits below the palm and points forward; the fingers continue the hand.
                     Vector3 step = f == 0 ? new Vector3(0.02f * x, -0.02f, 0.02f) : new Vector3(0.03f * x, 0f, 0.03f - f * 0.015f);
@@ -115,7 +114,6 @@ namespace ValheimHost
         {
             Transform t2 = PlayerRig.Find(p, side + "HandThumb2"), t3 = PlayerRig.Find(p, side + "HandThumb3");
             Transform i1 = PlayerRig.Find(p, side + "HandIndex1"), i2 = PlayerRig.Find(p, side + "HandIndex2");
-            if (t2 == null || t3 == null || i1 == null || i2 == null) return float.NaN;
             float reach = Vector3.Distance(t2.position, t3.position) * 0.8f;
             Vector3 tip = t3.position + (t3.position - t2.position).normalized * reach;
             Vector3 target = i2.position + (i2.position - i1.position).normalized * (reach * 0.25f);

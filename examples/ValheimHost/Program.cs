@@ -58,9 +58,9 @@ namespace ValheimHost
         public static void Frames(int n) { for (int i = 0; i < n; i++) Engine.Frame(1f / 30f); }
 
         /// <summary>The local player spawns.</summary>
-        public static Player Spawn(string name = "Player", bool leftThumb = true)
+        public static Player Spawn(string name = "Player")
         {
-            Player.m_localPlayer = PlayerRig.Spawn(name, leftThumb);
+            Player.m_localPlayer = PlayerRig.Spawn(name);
             return Player.m_localPlayer;
         }
 
