@@ -42,6 +42,13 @@ namespace Tests
             Assert.Equal(17, v.Gun.gun.currentAmmo);
             Assert.Equal(0, v.Missile.shotsFired);
             Assert.Equal("17", v.Copies()[2].GetComponent<UnityEngine.UI.Text>().text);
+            // Master arm off while the trigger is held: the release still stops the gun.
+            stick.OnTriggerDown.Invoke();
+            v.Wm.isMasterArmed = false;
+            stick.OnTriggerUp.Invoke();
+            Engine.Run(3f / 30f);
+            Assert.Equal(17, v.Gun.gun.currentAmmo);
+            v.Wm.isMasterArmed = true;
             stick.OnThumbstickButtonDown.Invoke();
             stick.OnThumbstickButtonUp.Invoke();
             Assert.Equal(1, v.Missile.shotsFired);

@@ -170,14 +170,11 @@ class DualWeapons : MonoBehaviour
                 // on trigger up, stop firing primary weapon
                 joystick.OnTriggerUp = new UnityEvent();
 
-                // Stops the primary gun on trigger release under the same master arm check, so
-                // firing started above can end.
+                // Stops the primary gun on trigger release whatever master arm is now, so firing
+                // started above always ends.
                 joystick.OnTriggerUp.AddListener(() =>
                 {
-                    if (wm.isMasterArmed)
-                    {
-                        (wm.GetEquip(0) as HPEquipGun).gun.SetFire(false);
-                    }
+                    (wm.GetEquip(0) as HPEquipGun).gun.SetFire(false);
                 });
 
                 // on thumbstick down, fire active weapon
