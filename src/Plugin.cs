@@ -31,7 +31,7 @@ namespace DualWeapons
         void Awake()
         {
             // Set before any entry is bound, so binding or assigning entries does not write the
-            // file on each call.
+            // file on each call; turned back on once the file is written below.
             Config.SaveOnConfigSet = false;
             MaceAnimations.Init(Config);
             ClipCapture.Init(Config);
@@ -46,6 +46,7 @@ namespace DualWeapons
             CrouchGrip.Patch(harmony);
 
             Config.Save();
+            Config.SaveOnConfigSet = true;
             WatchConfig();
             Logger.LogInfo(Name + " " + Version + " loaded");
         }

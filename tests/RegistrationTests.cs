@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using BepInEx.Configuration;
 using DualWeapons;
 using ValheimHost;
 using Xunit;
@@ -23,6 +24,15 @@ namespace Tests
             // With ShowWeaponSettings on before start, the weapon sections are written too.
             string text = File.ReadAllText(Game.ConfigPath);
             foreach (string section in new[] { "[Animations]", "[General]", "[FetidMyra]", "[FetidMyra Model]", "[FetidMyra Hand]" }) Assert.Contains(section, text);
+
+            // A setting changed while the game runs, as a settings menu does, is written to the file.
+            ConfigEntry<bool> verbose = World.Loader.transform.GetComponent<Plugin>().Config.Bind("Debug", "Verbose", false);
+            try
+            {
+                verbose.Value = true;
+                Assert.Contains("Verbose = true", File.ReadAllText(Game.ConfigPath));
+            }
+            finally { verbose.Value = false; }
         }
 
         [Fact]
