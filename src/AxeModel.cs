@@ -117,7 +117,7 @@ namespace DualWeapons
             int ti = tris.Length;
             // Arm blending needs both arm bone indices to exist in bindposes; otherwise every
             // vertex stays wholly on its hand bone.
-            bool mirror = rightArm >= 0 && leftArm >= 0 && rightArm < bindposes.Length && leftArm < bindposes.Length;
+            bool bendWithWrist = rightArm >= 0 && leftArm >= 0 && rightArm < bindposes.Length && leftArm < bindposes.Length;
             bool hasNormals = g.Normals != null;
             var rot = Quaternion.Euler(euler);
             // Each vertex is worked out in its hand bone's own space and carried into the mesh's
@@ -130,7 +130,7 @@ namespace DualWeapons
             var uvs = new Vector2[vc * 2];
             var weights = new BoneWeight[vc * 2];
             Vector3[] norms = hasNormals ? new Vector3[vc * 2] : null;
-            int[] tois = new int[ti * 2];
+            int[] tris2 = new int[ti * 2];
 
             for (int i = 0; i < vc; i++)
             {
@@ -146,7 +146,7 @@ namespace DualWeapons
                 uvs[vc + i] = g.Uvs[i];
 
                 float arm = 0f;
-                if (mirror)
+                if (bendWithWrist)
                 {
                     // world.y is still in model units here, before the division by BoneScale. t is
                     // 0 at wristFront and 1 at -wristBack. With the defaults, y = 0.02 gives t =
@@ -170,11 +170,11 @@ namespace DualWeapons
                 {
                     // Both branches put the heavier bone in slot 0, so the slot weights stay in
                     // descending order.
-                    bool armYounger = arm < 0.5f;
-                    weights[i] = armYounger
+                    bool handHeavier = arm < 0.5f;
+                    weights[i] = handHeavier
                         ? new BoneWeight { boneIndex0 = rightBone, weight0 = 1f - arm, boneIndex1 = rightArm, weight1 = arm }
                         : new BoneWeight { boneIndex0 = rightArm, weight0 = arm, boneIndex1 = rightBone, weight1 = 1f - arm };
-                    weights[vc + i] = armYounger
+                    weights[vc + i] = handHeavier
                         ? new BoneWeight { boneIndex0 = leftBone, weight0 = 1f - arm, boneIndex1 = leftArm, weight1 = arm }
                         : new BoneWeight { boneIndex0 = leftArm, weight0 = arm, boneIndex1 = leftBone, weight1 = 1f - arm };
                 }
@@ -196,13 +196,13 @@ namespace DualWeapons
             // long.
             for (int i = 0; i < ti; i += 3)
             {
-                tois[i] = tris[i];
-                tois[i + 1] = tris[i + 1];
-                tois[i + 2] = tris[i + 2];
+                tris2[i] = tris[i];
+                tris2[i + 1] = tris[i + 1];
+                tris2[i + 2] = tris[i + 2];
                 // reversed winding on the mirrored copy so its faces keep facing outward
-                tois[ti + i] = tris[i] + vc;
-                tois[ti + i + 1] = tris[i + 2] + vc;
-                tois[ti + i + 2] = tris[i + 1] + vc;
+                tris2[ti + i] = tris[i] + vc;
+                tris2[ti + i + 1] = tris[i + 2] + vc;
+                tris2[ti + i + 2] = tris[i + 1] + vc;
             }
 
             mesh.Clear();
@@ -211,7 +211,7 @@ namespace DualWeapons
             if (vc * 2 > 65000) mesh.indexFormat = IndexFormat.UInt32;
             mesh.vertices = verts;
             mesh.uv = uvs;
-            mesh.triangles = tois;
+            mesh.triangles = tris2;
             mesh.boneWeights = weights;
             // The caller's array becomes the mesh's bindposes, so its order must match the bone
             // indices written above and the renderer's bone list.

@@ -101,10 +101,10 @@ namespace DualWeapons
             string path = Path.Combine(dir, order.ToString("00") + "_" + Sanitize(clip.name) + ".txt");
 
             // Humanoid muscle output rather than a raw transform dump
-            var avatar = new HumanPoseHandler(anim.avatar, anim.transform);
+            var handler = new HumanPoseHandler(anim.avatar, anim.transform);
             var rest = new HumanPose();
             // The pose as the game left it, put back once sampling ends.
-            avatar.GetHumanPose(ref rest);
+            handler.GetHumanPose(ref rest);
 
             var sb = new StringBuilder();
             sb.AppendLine("clip " + clip.name);
@@ -118,24 +118,24 @@ namespace DualWeapons
             // The last sample's time is clamped to the clip length, so the end pose is always
             // written; a 0.5 s clip gives about 15 steps and so about 16 lines.
             int n = Mathf.CeilToInt(clip.length / FrameTime);
-            var anyRef = new HumanPose();
+            var pose = new HumanPose();
             for (int i = 0; i <= n; i++)
             {
                 float t = Mathf.Min(i * FrameTime, clip.length);
                 // SampleAnimation moves the live model, which is why the rest pose is restored
                 // afterwards.
                 clip.SampleAnimation(anim.gameObject, t);
-                avatar.GetHumanPose(ref anyRef);
+                handler.GetHumanPose(ref pose);
                 // Each line holds the time, the body position xyz, the body rotation xyzw, and
                 // then every muscle value.
                 sb.Append("F " + Flt(t)
-                    + " " + Flt(anyRef.bodyPosition.x) + " " + Flt(anyRef.bodyPosition.y) + " " + Flt(anyRef.bodyPosition.z)
-                    + " " + Flt(anyRef.bodyRotation.x) + " " + Flt(anyRef.bodyRotation.y)
-                    + " " + Flt(anyRef.bodyRotation.z) + " " + Flt(anyRef.bodyRotation.w));
-                foreach (float v in anyRef.muscles) sb.Append(" " + Flt(v));
+                    + " " + Flt(pose.bodyPosition.x) + " " + Flt(pose.bodyPosition.y) + " " + Flt(pose.bodyPosition.z)
+                    + " " + Flt(pose.bodyRotation.x) + " " + Flt(pose.bodyRotation.y)
+                    + " " + Flt(pose.bodyRotation.z) + " " + Flt(pose.bodyRotation.w));
+                foreach (float v in pose.muscles) sb.Append(" " + Flt(v));
                 sb.AppendLine();
             }
-            avatar.SetHumanPose(ref rest);  // leave the model where the game had it
+            handler.SetHumanPose(ref rest);  // leave the model where the game had it
             File.WriteAllText(path, sb.ToString());
             WeaponRegistry.Log("capture written: " + path);
         }

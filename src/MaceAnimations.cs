@@ -499,9 +499,9 @@ namespace DualWeapons
                 // Events up to the source's first hit keep their distance to our first hit, later ones their
                 // distance to our last hit. The source's hits take our hit times, the Chain event our own chain
                 // time or the configured delay after our last hit.
-                float target = ours.length - 0.01f;
-                int AddedHit = 0;
-                AnimationEvent model = source.First(x => x.functionName == hitName);
+                float maxTime = ours.length - 0.01f;
+                int next = 0;
+                AnimationEvent firstHit = source.First(x => x.functionName == hitName);
                 float lastSource = source.Where(x => x.functionName == hitName).Max(x => x.time);
                 foreach (AnimationEvent x in source)
                 {
@@ -515,8 +515,8 @@ namespace DualWeapons
                     {
                         // The n-th source hit takes our n-th hit time; source hits beyond our
                         // count are dropped.
-                        if (AddedHit >= hits.Length) { AddedHit++; continue; } // one or many source hits become the configured hits
-                        time = hits[AddedHit]; AddedHit++;
+                        if (next >= hits.Length) { next++; continue; } // one or many source hits become the configured hits
+                        time = hits[next]; next++;
                     }
                     // Without a Chain time of our own, the chain follows our last hit by the
                     // configured delay (at least 0.02 s) and ends no later than 0.06 s before the
@@ -525,7 +525,7 @@ namespace DualWeapons
                     if (x.functionName == "Chain") time = ChainTimes.TryGetValue(ours, out float chain) ? chain : Mathf.Min(last + Mathf.Max(0.02f, _chainDelay.Value), ours.length - 0.06f);
                     // Keeps every event inside the clip: with length 1.2, the times stay between
                     // 0.01 and 1.19.
-                    time = Mathf.Clamp(time, 0.01f, target);
+                    time = Mathf.Clamp(time, 0.01f, maxTime);
                     events.Add(new AnimationEvent
                     {
                         functionName = (x.functionName == hitName && !string.IsNullOrEmpty(configuredHitName)) ? configuredHitName : x.functionName,
@@ -537,7 +537,7 @@ namespace DualWeapons
                 }
                 // When our clip has more hits than the source, the extra hits are added with the
                 // parameters of the source's first hit event.
-                while (AddedHit < hits.Length) { events.Add(new AnimationEvent { functionName = !string.IsNullOrEmpty(configuredHitName) ? configuredHitName : hitName, time = Mathf.Clamp(hits[AddedHit], 0.01f, target), floatParameter = model.floatParameter, intParameter = model.intParameter, stringParameter = model.stringParameter }); AddedHit++; }
+                while (next < hits.Length) { events.Add(new AnimationEvent { functionName = !string.IsNullOrEmpty(configuredHitName) ? configuredHitName : hitName, time = Mathf.Clamp(hits[next], 0.01f, maxTime), floatParameter = firstHit.floatParameter, intParameter = firstHit.intParameter, stringParameter = firstHit.stringParameter }); next++; }
                 // Sorted by time because the shifted events can end up out of order.
                 events.Sort((x, y) => x.time.CompareTo(y.time));
             }

@@ -42,11 +42,11 @@ namespace DualWeapons
 
         internal static void Patch(Harmony harmony)
         {
-            var attach = AccessTools.Method(typeof(Player), "Awake");
+            var awake = AccessTools.Method(typeof(Player), "Awake");
             // If Player.Awake cannot be found, nothing is patched and no player gets the
             // component.
-            if (attach == null) return;
-            harmony.Patch(attach, postfix: new HarmonyMethod(typeof(ThumbGrip).GetMethod("PlayerAwake", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)));
+            if (awake == null) return;
+            harmony.Patch(awake, postfix: new HarmonyMethod(typeof(ThumbGrip).GetMethod("PlayerAwake", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)));
         }
 
         static void PlayerAwake(Player __instance)
