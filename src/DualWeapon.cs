@@ -399,9 +399,8 @@ namespace DualWeapons
         {
             // The damage set is built fresh, so every type not listed here, pickaxe for example,
             // becomes zero regardless of the base prefab.
-            var damage = new HitData.DamageTypes { m_blunt = _blunt.Value, m_slash = _slash.Value, m_chop = _chop.Value, m_pierce = _pierce.Value,
+            shared.m_damages = new HitData.DamageTypes { m_blunt = _blunt.Value, m_slash = _slash.Value, m_chop = _chop.Value, m_pierce = _pierce.Value,
                 m_fire = _fire.Value, m_frost = _frost.Value, m_lightning = _lightning.Value, m_poison = _poison.Value, m_spirit = _spirit.Value };
-            shared.m_damages = damage;
             shared.m_damagesPerLevel = new HitData.DamageTypes { m_blunt = _bluntLevel.Value, m_slash = _slashPerLevel.Value, m_chop = _chopPerLevel.Value, m_pierce = _pierceLevel.Value,
                 m_fire = _fireLevel.Value, m_frost = _frostLevel.Value, m_lightning = _lightningLevel.Value, m_poison = _poisonPerLevel.Value, m_spirit = _spiritLevel.Value };
             // Only a positive backstab is written. Otherwise the base prefab's bonus stays.
@@ -712,7 +711,7 @@ namespace DualWeapons
                     // LoadRawTextureData needs exactly 128 × 128 × 4 = 65,536 bytes for RGBA32
                     // without mipmaps. Any other length throws, and the catch below then keeps the
                     // vanilla icon.
-                    tex = new Texture2D(128, 128, TextureFormat.RGBA32, false);
+                    tex = new Texture2D(AxeIconData.Size, AxeIconData.Size, TextureFormat.RGBA32, false);
                     tex.name = _def.PrefabName + "_icon";
                     tex.LoadRawTextureData(AxeIconData.Pixels());
                     tex.filterMode = FilterMode.Bilinear;
@@ -775,8 +774,7 @@ namespace DualWeapons
             }
             // The plain name is tried first, then the name plus ".gz". The caller owns the
             // returned stream and must dispose it.
-            Stream raw = OpenRaw(fileName) ?? Unzip(OpenRaw(fileName + ".gz"));
-            return raw;
+            return OpenRaw(fileName) ?? Unzip(OpenRaw(fileName + ".gz"));
         }
 
         private static Stream Unzip(Stream s)

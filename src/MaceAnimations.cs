@@ -566,7 +566,7 @@ namespace DualWeapons
             // Loads the bundle if needed so the clip details can be logged; a failure here also
             // sets _loadFailed.
             LoadBundle();
-            foreach (string wanted in new[] { "DualMace_Swing1_Left", "DualMace_Finisher_Both" })
+            foreach (string wanted in new[] { ClipNames[0], ClipNames[3] })
             {
                 AnimationClip clip = _clips != null ? _clips.FirstOrDefault(x => x.name == wanted) : null;
                 if (clip != null) WeaponRegistry.Log("our clip " + wanted + ": length " + clip.length.ToString("0.000") + ", legacy " + clip.legacy + ", humanMotion " + clip.isHumanMotion + ", looping " + clip.isLooping);

@@ -127,7 +127,7 @@ namespace DualWeapons
 
         internal static void Log(string msg)
         {
-            Jotunn.Logger.LogInfo("[" + "DualWeapons" + "] >> " + msg);
+            Jotunn.Logger.LogInfo("[" + Plugin.Name + "] >> " + msg);
         }
 
         /// <summary>
@@ -149,7 +149,7 @@ namespace DualWeapons
             {
                 mesh += " mats=" + string.Join("|", rend.sharedMaterials.Select(m => m == null ? "null" : m.name).ToArray());
             }
-            Jotunn.Logger.LogInfo("[" + "DualWeapons" + "] " + new string(' ', depth * 2) + t.name + " [" + comps + "]" + mesh + " pos=" + t.localPosition + " rot=" + t.localEulerAngles);
+            Jotunn.Logger.LogInfo("[" + Plugin.Name + "] " + new string(' ', depth * 2) + t.name + " [" + comps + "]" + mesh + " pos=" + t.localPosition + " rot=" + t.localEulerAngles);
             for (int i = 0; i < t.childCount; i++)
             {
                 Dump(t.GetChild(i), depth + 1);
