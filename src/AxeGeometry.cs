@@ -12,77 +12,37 @@ using System.IO;
 using System.Reflection;
 using UnityEngine;
 
-
-
 namespace DualWeapons
 {
-
-
-
     internal sealed class AxeGeometry
     {
         internal string Description = "built-in model";
-
-
-
-
-
-
 
         /// <summary>
         /// Vertex positions after any scaling and centring; Triangles indexes into this array.
         /// </summary>
         internal Vector3[] Vertices;
 
-
-
-
         /// <summary>
         /// Stays null when the .obj model has no normals, and BuiltIn never sets it.
         /// </summary>
         internal Vector3[] Normals;
 
-
-
-
         internal Vector2[] Uvs;
-
-
-
 
         /// <summary>
         /// Every three entries form one triangle.
         /// </summary>
         internal int[] Triangles;
 
-
-
-
-
-
-
         /// <summary>
         /// The point where the hand holds the axe, in the same space as Vertices.
         /// </summary>
         internal Vector3 Grip;
 
-
-
-
-
-
         internal Texture2D Texture;
 
-
-
-
-
-
         internal Texture2D Emission;
-
-
-
-
 
         /// <summary>
         /// The offset that FromObj added to every scaled vertex to centre the model; it is zero for
@@ -90,17 +50,7 @@ namespace DualWeapons
         /// </summary>
         internal Vector3 Shift;
 
-
-
-
-
-
-
         internal float ObjScale = 1f;
-
-
-
-
 
         /// <summary>
         /// Uses the same axis swap as FromObj, so (x, y, z) becomes (x, -z, y); the .obj Y axis
@@ -110,12 +60,6 @@ namespace DualWeapons
         {
             return new Vector3(p.x, -p.z, p.y) * ObjScale + Shift;
         }
-
-
-
-
-
-
 
         /// <summary>
         /// Positions are flat xyz triples, and each triple of vertices is its own triangle, so no
@@ -142,12 +86,6 @@ namespace DualWeapons
             }
             return g;
         }
-
-
-
-
-
-
 
         internal static AxeGeometry FromObj(Stream objStream, string name, float scale, float gripHeight)
         {
@@ -268,8 +206,6 @@ namespace DualWeapons
             return geo;
         }
 
-
-
         /// <summary>
         /// Disposing the reader also closes the stream, which happens once the enumeration ends.
         /// </summary>
@@ -281,9 +217,6 @@ namespace DualWeapons
                 while ((line = r.ReadLine()) != null) yield return line;
             }
         }
-
-
-
 
         /// <summary>
         /// Takes ownership of the stream and always disposes it, even when copying fails.
@@ -297,11 +230,6 @@ namespace DualWeapons
                 return ms.ToArray();
             }
         }
-
-
-
-
-
 
         internal static Texture2D LoadTexture(Stream imageStream, string name)
         {
